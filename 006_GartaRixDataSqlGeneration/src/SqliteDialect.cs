@@ -238,16 +238,11 @@ namespace GartaRix.Data.SqlGeneration
         /// </summary>
         public override string GetCreateTableStatement(
             string tableName,
-            IEnumerable<(
-                string Name,
-                Type Type,
-                bool IsKey,
-                bool IsKeyAutoincrement,
-                string Native,
-                int? Length,
-                bool? IsNullable)> columns,
-            IEnumerable<(string ReferenceTableName, string Column, string ReferenceColumn)> foreignKeys)
+            IEnumerable<(string name, Type dataType, bool isKey, bool isKeyAutoIncrement, string nativeDataType, int? length, bool? isNullable)> columnList,
+            IEnumerable<(string destinationTableName, string sourceColumn, string destinationColumn)> foreignKeyList)
         {
+            IEnumerable<(string Name, Type Type, bool IsKey, bool IsKeyAutoincrement, string Native, int? Length, bool? IsNullable)> columns = columnList;
+            IEnumerable<(string ReferenceTableName, string Column, string ReferenceColumn)> foreignKeys = foreignKeyList;
             StringBuilder builder = _builderCreator();
             builder.Append("CREATE TABLE IF NOT EXISTS " + tableName + " (");
             bool multiKey = columns
