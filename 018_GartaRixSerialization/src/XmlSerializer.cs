@@ -152,10 +152,10 @@ namespace GartaRix.Serialization
 
             var serializer = _serializerFactory(instance.GetType());
             using (var stream = new MemoryStream())
-            using (var sw = new XmlTextWriter(stream, Encoding.UTF8))
+            using (var sw = new XmlTextWriter(stream, new UTF8Encoding(false)))
             {
                 // Writing through an XmlTextWriter with UTF-8 makes the bytes and the declared
-                // encoding agree.
+                // encoding agree; no byte order mark, which Deserialize would keep as text.
                 serializer.Serialize(sw, instance);
                 // Resetting the position has no effect on ToArray, which always returns the whole
                 // buffer.
