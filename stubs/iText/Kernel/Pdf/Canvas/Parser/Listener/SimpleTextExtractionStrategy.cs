@@ -1,0 +1,19 @@
+// Stands in for iText 7's iText.Kernel.Pdf.Canvas.Parser.Listener.ITextExtractionStrategy and
+// SimpleTextExtractionStrategy (package itext7, not served), as 017's PdfJobProcessor uses them:
+// created and handed to PdfTextExtractor, which does the extraction.
+namespace iText.Kernel.Pdf.Canvas.Parser.Listener
+{
+    public interface ITextExtractionStrategy
+    {
+        string GetResultantText();
+    }
+
+    public class SimpleTextExtractionStrategy : ITextExtractionStrategy
+    {
+        private string _text = "";
+
+        public string GetResultantText() => _text;
+
+        internal void SetResult(string text) => _text = text;
+    }
+}
