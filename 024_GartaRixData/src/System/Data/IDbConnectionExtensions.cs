@@ -52,7 +52,7 @@ namespace System.Data
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public static IDbCommand CreateCommand(this IDbConnection connection, string text, CommandType commandType, int? commandTimeout = null)
+        public static IDbCommand CreateCommand(this IDbConnection connection, string text, CommandType commandType = CommandType.Text, int? commandTimeout = null)
         {
             return CreateCommandInternal(() => connection.CreateCommand(), text, commandType, commandTimeout);
         }
