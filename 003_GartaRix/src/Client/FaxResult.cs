@@ -35,6 +35,29 @@ namespace GartaRix.Client
         NegotiationError,
         TrainingError,
         /// <summary>
+        /// Other names that callers use for the outcomes above; they share their values.
+        /// </summary>
+        Processing = InProgress,
+        Connected = InProgress,
+        Failed = Error,
+        Busy = LineBusy,
+        NoChannel = NoChannelsAvailable,
+        GenericRetry = NoChannelsAvailable,
+        ChannelInvalid = InvalidChannel,
+        ChannelBusy = ChannelUnavailable,
+        FileOpenError = FileError,
+        FileFormatError = FileUnsupported,
+        MissingFile = InvalidOrMissingFile,
+        BadDestinationNumber = InvalidOrMissingNumber,
+        InvalidNumber = InvalidOrMissingNumber,
+        MissingNumber = InvalidOrMissingNumber,
+        BlacklistedNumber = DestinationBlackListed,
+        Voice = NotFaxMachine,
+        TrainingFailed = TrainingError,
+        ProtocolError = NegotiationError,
+        CarrierLost = UnexpectedDisconnect,
+        NoCarrier = RemoteDisconnect,
+        /// <summary>
         /// From here the values restart at 100, so DocumentTooLarge is 109. Insert new members only
         /// at the end of either block so that existing values stay the same.
         /// </summary>

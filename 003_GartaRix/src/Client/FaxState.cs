@@ -14,6 +14,15 @@ namespace GartaRix.Client
         Receiving,
         Cancelling,
         Disconnecting,
-        Conversion
+        Conversion,
+        Failed,
+        Unknown,
+        /// <summary>
+        /// Other names that callers use for the states above; they share their values.
+        /// </summary>
+        None = Idle,
+        Connect = Negotiating,
+        TransmitPage = Sending,
+        Convert = Conversion
     }
 }

@@ -36,10 +36,8 @@ namespace GartaRix.Client.PushNotifications
         {
             try
             {
-                var contentLengthBytes = new byte[4];
-                // The return value is ignored, so a short read leaves part of the prefix zeroed
-                // and the length is taken from whatever bytes arrived.
-                await sslStream.ReadAsync(contentLengthBytes, 0, 4, cancellationToken);
+                // Reads until all four prefix bytes have arrived, however the stream splits them.
+                var contentLengthBytes = await ReadMessageBytesAsync(sslStream, 4, cancellationToken);
 
                 // Uses the machine's byte order, so the four prefix bytes are read little-endian
                 // on common platforms.
