@@ -1,0 +1,9 @@
+namespace GartaRix.Imaging.Tiff
+{
+    /// <summary>
+    /// Rotates pages of a TIFF document.
+    /// </summary>
+    public interface ITiffPageRotator : IDocumentPageRotator
+    {
+    }
+}
