@@ -15,7 +15,8 @@ namespace Weave.Imaging.CrossPlatform
         public static IServiceCollection AddImagingCrossPlatformServices(this IServiceCollection serviceCollection)
         {
             // One shared TiffPageRotator is used for all resolutions; it keeps no per-call state,
-            // only the injected page count provider, which must itself be registered.
+            // only the injected page count provider.
+            serviceCollection.AddSingleton<ITiffPageCountProvider, TiffPageCountProvider>();
             return serviceCollection.AddSingleton<ITiffPageRotator, TiffPageRotator>();
         }
     }
