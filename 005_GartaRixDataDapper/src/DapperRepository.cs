@@ -38,7 +38,7 @@ namespace GartaRix.Data.Dapper
         public Task<TScalar> ScalarAsync<TScalar>(IQuery<T> query, CancellationToken cancellationToken = default)
         {
             _logger.LogMethodCall(query);
-            return GetQueryHandler(query).ScalarAsync<TScalar>(query);
+            return GetQueryHandler(query).ScalarAsync<TScalar>(query, null);
         }
 
         public Task<int> CountAsync<TCountQuery>(TCountQuery query, CancellationToken cancellationToken = default) where TCountQuery : CountQuery<T>
@@ -169,7 +169,7 @@ namespace GartaRix.Data.Dapper
         public TScalar Scalar<TScalar>(IQuery<T> query)
         {
             _logger.LogMethodCall(query);
-            return GetQueryHandler(query).Scalar<TScalar>(query);
+            return GetQueryHandler(query).Scalar<TScalar>(query, null);
         }
 
         public int Count()
