@@ -15,6 +15,25 @@ namespace GartaRix.Imaging.iText
             _memory = memory;
         }
 
+        public virtual int Get(long position)
+        {
+            return position < _memory.Length ? _memory.Span[(int)position] : -1;
+        }
+
+        public virtual int Get(long position, byte[] bytes, int off, int len)
+        {
+            if (position >= _memory.Length)
+                return -1;
+            var count = (int)Math.Min(len, _memory.Length - position);
+            _memory.Span.Slice((int)position, count).CopyTo(bytes.AsSpan(off, count));
+            return count;
+        }
+
+        public virtual long Length()
+        {
+            return _memory.Length;
+        }
+
         /// <summary>
         /// Nothing to release, since the memory belongs to the caller.
         /// </summary>

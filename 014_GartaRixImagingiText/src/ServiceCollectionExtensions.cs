@@ -1,7 +1,9 @@
 using System;
 using GartaRix.Imaging.Pdf;
+using GartaRix.IO;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
 
 namespace GartaRix.Imaging.iText
@@ -64,6 +66,8 @@ namespace GartaRix.Imaging.iText
             // fixed iText implementations.
             serviceCollection.AddSingleton<IPdfToTiffConverter, TPdfToTiffConverter>();
             serviceCollection.AddSingleton<IPdfCoverPageCreator, iTextPdfCoverPageCreator>();
+            // The cover page creator takes an IMemoryStreamFactory; pooled streams unless the caller registered one.
+            serviceCollection.TryAddSingleton<IMemoryStreamFactory, RecyclableMemoryStreamFactory>();
             serviceCollection.AddSingleton<IPdfPageCountProvider, iTextPdfPageCountProvider>();
             serviceCollection.AddSingleton<IPdfMerger, iTextPdfMerger>();
             // Only registered as IPdfPageRotator; the class also implements IDocumentPageRotator,

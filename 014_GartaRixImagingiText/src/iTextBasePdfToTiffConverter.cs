@@ -7,6 +7,8 @@ using iText.Kernel.Pdf.Xobject;
 
 namespace GartaRix.Imaging.iText
 {
+     using Tiff = global::BitMiracle.LibTiff.Classic.Tiff;
+
      /// <summary>
      /// Turns every image XObject in a PDF into one TIFF page; subclasses supply the bitmap
      /// decoding and the raw pixel or JPEG bytes.
@@ -63,7 +65,7 @@ namespace GartaRix.Imaging.iText
                          tiff.SetField(TiffTag.ROWSPERSTRIP, height);
                          // The page count used here is the PDF page count, which may differ from
                          // the number of images actually written.
-                         tiff.SetField(TiffTag.SUBFILETYPE, numPages > 1 ? FileType.PAGE : FileType.DEFAULT);
+                         tiff.SetField(TiffTag.SUBFILETYPE, numPages > 1 ? FileType.PAGE : (FileType)0);
                          tiff.SetField(TiffTag.XRESOLUTION, resolution);
                          tiff.SetField(TiffTag.YRESOLUTION, resolution);
                          tiff.SetField(TiffTag.FILLORDER, FillOrder.MSB2LSB);

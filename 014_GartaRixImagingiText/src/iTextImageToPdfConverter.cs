@@ -143,12 +143,12 @@ namespace GartaRix.Imaging.iText
                                         // the vertical (standard fax resolution) is stretched
                                         // vertically by that ratio so it is not squashed; e.g.
                                         // 204x98 dpi scales height by about 2.08.
-                                        if (image.GetWidth() == 1728 && image.GetDpiX() / image.GetDpiY() >= 2f)
+                                        if (image.GetWidth() == 1728 && image.GetDpiY() > 0 && image.GetDpiX() / (float)image.GetDpiY() >= 2f)
                                         {
           #region If image is a TIFF 1727 x 1169 with a 4:1 ratio, stretch it more verticlly to give it a norm etric TIFF ratio (1727 x 2338)
                                              // This causes the aspect ratio to shift a lot and causes some elements in data.Data to skew. Although it's still readable, it's not ideal
                                              // https://stackoverflow.com/questions/19439865/convert-tiff-1169-x-1727-to-2338-x-1727-in-itext-to-stretch-image
-                                             Image pdfImage = new Image(image).Scale(1f, image.GetDpiX() / image.GetDpiY());
+                                             Image pdfImage = new Image(image).Scale(1f, image.GetDpiX() / (float)image.GetDpiY());
 
                                              document.Add(SetImageMargins(pdfImage.SetAutoScaleWidth(true).SetPageNumber(p)));
           #endregion
@@ -219,6 +219,9 @@ namespace GartaRix.Imaging.iText
      }
 
 
+     // An older copy of PdfDocumentExtensions (PdfDocumentExtensions.cs holds the full one); it
+     // stays out of the build.
+#if OLDER_PDFDOCUMENTEXTENSIONS
      public static class PdfDocumentExtensions
      {
           /// <summary>
@@ -314,6 +317,7 @@ namespace GartaRix.Imaging.iText
                document.SetDefaultPageSize(size);
           }
     }
+#endif
 
      /// <summary>
      /// iText options; only Margins, PageSize and Landscape are read by the image converter shown.

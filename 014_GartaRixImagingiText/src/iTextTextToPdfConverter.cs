@@ -41,12 +41,12 @@ namespace GartaRix.Imaging.iText
 
             if (options.TextAlignment.HasValue)
             {
-                doc.SetTextAlignment(options.TextAlignment.Value);
+                doc.SetTextAlignment((global::iText.Layout.Properties.TextAlignment)options.TextAlignment.Value);
             }
             else
             {
                 // Without an explicit alignment the text is justified rather than left-aligned.
-                doc.SetTextAlignment(TextAlignment.JUSTIFIED);
+                doc.SetTextAlignment(global::iText.Layout.Properties.TextAlignment.JUSTIFIED);
             }
 
             if (options.FontColor.HasValue)
