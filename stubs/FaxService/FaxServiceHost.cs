@@ -74,6 +74,8 @@ public class FaxServiceHost : IAsyncDisposable
     public int Port { get; private set; }
     public int PushPort { get; private set; }
     public IReadOnlyList<AccountEntry> Accounts => _accounts;
+    /// <summary>Push connections logged in now.</summary>
+    public int PushListenerCount => _listeners.Count;
 
     public string InboxFolder(AccountEntry account) => Path.Combine(_options.WorkFolder, "inbox", account.Account.Account);
 
@@ -178,7 +180,8 @@ public class FaxServiceHost : IAsyncDisposable
 
         api.MapGet("inbox", Handler(c => Authorized(c, a => InboxAsync(c, a))));
 
-        api.MapGet("push", Handler(c => Authorized(c, a => Json(new { Port = PushPort }))));
+        // The push port is public; the push channel itself asks for the credentials.
+        api.MapGet("push", () => Json(new { Port = PushPort }));
     }
 
     // Typed as a Delegate so that the returned IResult is written to the response.
