@@ -79,6 +79,6 @@ namespace GartaRix.Domain.CoverPages
         /// Cached per owner; holds the ids and time zone but not the template, which expires on its
         /// own timer.
         /// </summary>
-        private record CacheEntry(in int AccountId, in int DeviceId, in Guid CoverPageId, in TimeZone TimeZone);
+        private record CacheEntry(int AccountId, int DeviceId, Guid CoverPageId, TimeZone TimeZone);
     }
 }

@@ -104,7 +104,7 @@ internal static class TimeZoneQueries
     /// The column names must match the select lists above; AbbreviationDst is the only column read
     /// as nullable.
     /// </summary>
-    internal static TimeZone MapDataReaderToTimeZone(IDataReader reader)
+    internal static TimeZone MapDataReaderToTimeZone(this IDataReader reader)
     {
         return new TimeZone
         {
@@ -132,8 +132,8 @@ internal static class TimeZoneQueries
     {
         using var cn = await connectionFactory.GetConnectionAsync(cancellationToken: cancellationToken);
         using var cmd = cn.CreateCommand(sql);
-        cmd.AddParameter("@DeviceId", deviceId)
-            .AddParameter("@AccountId", accountId)
+        cmd.AddParameter("@deviceId", deviceId)
+            .AddParameter("@accountId", accountId)
             ;
 
         using var reader = await connectionFactory.CommandOperations.ExecuteReaderAsync(
