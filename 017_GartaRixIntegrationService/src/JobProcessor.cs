@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.Extensions.Logging;
 using GartaRix.Imaging.Pdf;
-using GartaRix.Integration.Service.JobProcessors;
+using GartaRix.Integration.Service.Processors;
 using GartaRix.Integration.Service.Models;
 using System.Linq;
 using GartaRix.Integration.Service.Extensions;
@@ -73,7 +73,7 @@ public static class JobProcessor
                     jobProcessors.Add(new GfiJobProcessor(logger, settings));
                     break;
                 case "nextgen":
-                    jobProcessors.Add(new NextGenJobProcessor(logger, settings));
+                    jobProcessors.Add(new NextGenJobProcessor(logger));
                     break;
                 case "eml":
                 case "email":
@@ -85,11 +85,10 @@ public static class JobProcessor
                     break;
                 case "eps":
                 case "epic":
-                    // Only this processor receives the alert notifier.
-                    jobProcessors.Add(new EpicJobProcessor(logger, settings, protector, alertNotifier));
+                    jobProcessors.Add(new EpicJobProcessor(logger, settings, protector));
                     break;
                 case "pdf":
-                    jobProcessors.Add(new PdfJobProcessor(logger, settings));
+                    jobProcessors.Add(new PdfJobProcessor(logger));
                     break;
                 default:
                     logger.LogError("unrecognized job processor: " + jobProcessor);

@@ -9,6 +9,7 @@ using System.DirectoryServices.Protocols;
 using System;
 using GartaRix.Integration.Service.Extensions;
 using GartaRix.Integration.Service.Models;
+using Route = GartaRix.Integration.Service.Models.Route;
 
 namespace GartaRix.Integration.Service;
 
@@ -96,7 +97,7 @@ public class LdapSearcher
                         Enabled = true,
                         Type = NotificationType.Email,
                         Path = mail,
-                        Format = receiveQueue?.AttachmentFormat ?? default(PrintFormat)
+                        Format = (PrintFormat?)receiveQueue?.AttachmentFormat ?? default(PrintFormat)
                     };
                     _logger.LogInformation("ldap route found: cn=" + entry.GetPropertyValue("cn") + ",mail=" + mail);
                 }

@@ -9,23 +9,6 @@ using Microsoft.Extensions.Logging;
 
 namespace GartaRix.Integration.Service;
 
-/// <summary>
-/// Flags, so each failed stage has its own bit; SendAsync returns exactly one value, never a
-/// combination.
-/// </summary>
-[Flags]
-public enum LinePrinterResult
-{
-    Ok = 0x0000,
-    ConnectError = 0x0001,
-    QueueCommandError = 0x0002,
-    ControlCommandError = 0x0004,
-    ReceiveFileCommandError = 0x0008,
-    ReceiveFileError = 0x0010,
-    ControlFileError = 0x0020,
-    FileError = 0x0040,
-}
-
 public class LinePrinter : IDisposable
 {
     public const int DefaultPort = 515;

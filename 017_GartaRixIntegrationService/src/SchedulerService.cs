@@ -1,9 +1,8 @@
 using GartaRix.Client;
-using GartaRix.Core;
 using GartaRix.Data;
 using GartaRix.Data.Dapper;
 using GartaRix.Integration.Service.Extensions;
-using GartaRix.Integration.Service.JobProcessors;
+using GartaRix.Integration.Service.Processors;
 using GartaRix.Integration.Service.Models;
 using GartaRix.Imaging.Pdf;
 using GartaRix.Imaging.Tiff;

@@ -11,6 +11,7 @@ using System.Net;
 using System.Net.Security;
 using DnsClient;
 using DnsClient.Protocol;
+using SmtpResponse = SmtpServer.Protocol.SmtpResponse;
 
 namespace GartaRix.Integration.Service;
 

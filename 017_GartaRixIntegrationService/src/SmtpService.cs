@@ -5,6 +5,7 @@ using Microsoft.Extensions.Options;
 using SmtpServer;
 using SmtpServer.ComponentModel;
 using System.Security.Cryptography.X509Certificates;
+using ServiceProvider = SmtpServer.ComponentModel.ServiceProvider;
 
 namespace GartaRix.Integration.Service;
 

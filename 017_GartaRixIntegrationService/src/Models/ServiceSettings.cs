@@ -4,6 +4,7 @@ using System.IO;
 using GartaRix.Client.FormsRecognizer;
 using GartaRix.Imaging.Pdf;
 using iText.Layout.Properties;
+using TextAlignment = iText.Layout.Properties.TextAlignment;
 using MailKit.Security;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration.UserSecrets;
