@@ -79,6 +79,8 @@ namespace iText.Layout
         public Document Add(Image image)
         {
             var document = Open();
+            // NewPage does nothing on a page that is still empty.
+            if (image.PageNumber.HasValue) document.NewPage();
             var pic = Sharp.Image.GetInstance(image.Data.Image);
             var width = image.Data.GetWidth() * image.ScaleX;
             var height = image.Data.GetHeight() * image.ScaleY;

@@ -1,7 +1,7 @@
 // Stands in for iText 7's iText.Kernel.Pdf.PdfDocument (package itext7, not served): the
 // constructors and members that 014 and 017 call. The work is handed on to iTextSharp.LGPLv2.Core:
 // reading with its PdfReader, changing pages and form fields with its PdfStamper, writing layout
-// content with its Document and PdfWriter, and copying pages with its PdfCopy.
+// content with its Document and PdfWriter, and copying pages with its PdfCopyFields.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -144,22 +144,19 @@ namespace iText.Kernel.Pdf
             if (_parts.Count == 0)
                 throw new InvalidOperationException("Document has no pages.");
 
+            // PdfCopyFields keeps the form fields of the pages it copies, with their values.
             using var output = new MemoryStream();
-            var document = new SharpText.Document();
-            var copy = new Sharp.PdfCopy(document, output);
-            copy.CloseStream = false;
-            document.Open();
+            var copy = new Sharp.PdfCopyFields(output);
             foreach (var part in _parts)
             {
                 var reader = new Sharp.PdfReader(part.Layout?.ToArray() ?? part.Pdf);
                 var from = part.Layout == null ? part.From : 1;
                 var to = part.Layout == null ? part.To : reader.NumberOfPages;
-                for (var p = from; p <= to; p++)
-                    copy.AddPage(copy.GetImportedPage(reader, p));
-                copy.FreeReader(reader);
-                reader.Close();
+                var pages = new List<int>();
+                for (var p = from; p <= to; p++) pages.Add(p);
+                copy.AddDocument(reader, pages);
             }
-            document.Close();
+            copy.Close();
             return output.ToArray();
         }
     }

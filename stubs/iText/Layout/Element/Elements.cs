@@ -37,7 +37,7 @@ namespace iText.Layout.Element
             return this;
         }
 
-        /// <summary>Kept for a fixed position; in flowing layout the image goes where the flow is.</summary>
+        /// <summary>The page of its own that the image goes on: it starts a new page unless the current one is empty.</summary>
         public Image SetPageNumber(int pageNumber)
         {
             PageNumber = pageNumber;
