@@ -33,7 +33,7 @@ namespace GartaRix.Common
             {
                 // The mask keeps the low bits because the address bytes are packed with byte 0
                 // lowest; for /24 the mask is 0x00FFFFFF, keeping the first three octets.
-                uint mask = UInt32.MaxValue >> (32 - bits);
+                uint mask = (uint)(0xFFFFFFFFUL >> (32 - bits)); // 64-bit shift, so /0 gives an empty mask
                 //check if the addresses are from the same subnet after applying the /nn mask 
                 byte[] testAddressBytes = parsedAddress.GetAddressBytes();
                 byte[] allowedAddressBytes = parsedAllow.GetAddressBytes();
@@ -75,7 +75,7 @@ namespace GartaRix.Common
         {
             // Host bits are set by OR with ~mask; for /16 the inverse of 0x0000FFFF fills octets
             // three and four with 255.
-            uint mask = UInt32.MaxValue >> (32 - bits);
+            uint mask = (uint)(0xFFFFFFFFUL >> (32 - bits)); // 64-bit shift, so /0 gives an empty mask
             byte[] testAddressBytes = IPAddress.Parse(address).GetAddressBytes();
             UInt32 testAddressInt = (UInt32)((testAddressBytes[3] << 24) | (testAddressBytes[2] << 16) | (testAddressBytes[1] << 8) | testAddressBytes[0]);
             // The IPAddress(long) constructor reads the value with byte 0 lowest, matching the

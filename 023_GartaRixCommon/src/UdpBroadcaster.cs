@@ -200,7 +200,7 @@ namespace GartaRix.Common
         /// <returns></returns>
         public static IPAddress ParseBroadcastAddress(string address, int bits)
         {
-            uint mask = UInt32.MaxValue >> (32 - bits);
+            uint mask = (uint)(0xFFFFFFFFUL >> (32 - bits)); // 64-bit shift, so /0 gives an empty mask
             byte[] testAddressBytes = IPAddress.Parse(address).GetAddressBytes();
             UInt32 testAddressInt = (UInt32)((testAddressBytes[3] << 24) | (testAddressBytes[2] << 16) | (testAddressBytes[1] << 8) | testAddressBytes[0]);
             return new IPAddress(testAddressInt | ~mask);

@@ -12,9 +12,8 @@ namespace GartaRix.Extensions
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static T[] ToArrayFast<T>(this ReadOnlyMemory<T> readOnlyMemory)
         {
-            // The segment's whole array is returned, so for memory that is a slice of a larger
-            // array the result holds elements outside the slice.
-            return MemoryMarshal.TryGetArray(readOnlyMemory, out var segment) ? segment.Array : readOnlyMemory.Span.ToArray();
+            // The array itself is returned only when the memory covers all of it; a slice is copied.
+            return MemoryMarshal.TryGetArray(readOnlyMemory, out var segment) && segment.Count == segment.Array.Length ? segment.Array : readOnlyMemory.Span.ToArray();
         }
     }
 }

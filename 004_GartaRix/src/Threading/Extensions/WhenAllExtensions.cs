@@ -18,6 +18,7 @@ namespace GartaRix.Threading.Extensions
             }
 
             var throttler = new SemaphoreSlim(maxDegreeOfParalelism.Value);
+            var started = new List<Task>();
             
             foreach (var task in tasks)
             {
@@ -25,10 +26,11 @@ namespace GartaRix.Threading.Extensions
                 // tasks start lazily during enumeration.
                 await throttler.WaitAsync();
                 task.ContinueWith(t => throttler.Release());
+                started.Add(task);
             }
 
-            // Enumerates the tasks a second time.
-            await Task.WhenAll(tasks);
+            // Waits on the tasks already enumerated; enumerating again would start lazy tasks twice.
+            await Task.WhenAll(started);
         }
     }
 }
