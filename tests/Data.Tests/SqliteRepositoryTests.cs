@@ -9,6 +9,10 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
+// The mapping provider and Dapper's type maps are process-wide, set by each fixture: run the
+// classes one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Data.Tests;
 
 /// <summary>
