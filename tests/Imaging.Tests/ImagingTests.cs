@@ -191,6 +191,17 @@ public class ImagingTests
         Assert.Equal(0xFF, row[100 / 8 + 1]);
     }
 
+    [Theory]
+    [InlineData(-90, 270)]
+    [InlineData(810, 90)]
+    [InlineData(630, 270)]
+    public void TiffTurnsBeyondAQuarterEitherWayAreTakenModulo360(int degrees, int expected)
+    {
+        var rotator = Get<ITiffPageRotator>();
+
+        Assert.Equal(expected, rotator.GetPageRotation(rotator.RotatePage(Samples.FaxTiff(), 2, degrees), 2));
+    }
+
     [Fact]
     public void PdfImagesBecomeTiffPages()
     {

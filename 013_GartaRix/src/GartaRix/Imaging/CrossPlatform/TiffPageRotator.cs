@@ -67,18 +67,21 @@ namespace GartaRix.Imaging.CrossPlatform
             Tiff old = Tiff.ClientOpen("input", "a", ms, new TiffStream());
             // pageNumber is 1-based here; this private overload takes a 0-based directory index.
             int rotation = GetPageRotation(old, pageNumber - 1);
+            // The turn is taken as its 0-359 equivalent, so -90 (a turn the other way) gives 270
+            // and 810 gives 90.
+            int total = ((rotation + degrees) % 360 + 360) % 360;
 
             // Order matters: 360 is checked before 180 and 180 before 270, so 540 maps to
             // Rotated180 rather than Normal. Example: current 90 plus 90 gives 180, Rotated180; 90
             // plus 180 gives 270, Rotated270. A sum not divisible by 90, such as 45, leaves
             // Normal.
-            if (rotation + degrees == 0 || (rotation + degrees) % 360 == 0)
+            if (total == 0 || total % 360 == 0)
                 orientation = TiffOrientation.Normal;
-            else if ((rotation + degrees) % 180 == 0)
+            else if (total % 180 == 0)
                 orientation = TiffOrientation.Rotated180;
-            else if ((rotation + degrees) % 270 == 0)
+            else if (total % 270 == 0)
                 orientation = TiffOrientation.Rotated270;
-            else if ((rotation + degrees) % 90 == 0)
+            else if (total % 90 == 0)
                 orientation = TiffOrientation.Rotated90;
 
             // GetPageRotation already selected this directory, but it is set again so the tag is
