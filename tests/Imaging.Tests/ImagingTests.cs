@@ -59,6 +59,20 @@ public class ImagingTests
     }
 
     [Fact]
+    public async Task PagesOfTiffsITextCannotReadFollowTheOtherPages()
+    {
+        var inputs = new Stream[] { new MemoryStream(Samples.FaxTiff(2, Compression.JPEG)), new MemoryStream(Samples.Jpeg()) };
+        using var output = new MemoryStream();
+
+        await Get<IImageToPdfConverter>().ConvertToPdfAsync(inputs, output);
+
+        using var doc = PdfDocument.Open(output.ToArray());
+        Assert.Equal(3, doc.NumberOfPages);
+        Assert.Equal(400, doc.GetPage(1).GetImages().Single().WidthInSamples);
+        Assert.Equal(Samples.FaxWidth, doc.GetPage(3).GetImages().Single().WidthInSamples);
+    }
+
+    [Fact]
     public void TextBecomesPdfWithTheOptionsGiven()
     {
         var pdf = Get<ITextToPdfConverter>().ConvertToPdf("Hello fax\nSecond line of the text file.", o =>
