@@ -65,10 +65,8 @@ public sealed class ServiceHost : IDisposable
         _process.BeginErrorReadLine();
 
         using var client = new HttpClient();
-        for (var i = 0; i < 120; i++)
+        for (var i = 0; i < 120 && !_process.HasExited; i++)
         {
-            if (_process.HasExited)
-                throw new InvalidOperationException("service exited:\n" + Log);
             try
             {
                 if (client.GetAsync(new Uri(BaseAddress, "/Account/Login")).Result.IsSuccessStatusCode)
@@ -79,7 +77,9 @@ public sealed class ServiceHost : IDisposable
             }
             Thread.Sleep(500);
         }
-        throw new TimeoutException("service did not start:\n" + Log);
+        var log = Log;
+        Dispose();
+        throw new TimeoutException("service did not start:\n" + log);
     }
 
     public string Folder { get; }
@@ -138,6 +138,7 @@ public sealed class ServiceHost : IDisposable
             File.Delete(SettingsFile);
         try
         {
+            Directory.Delete(Path.Combine(Folder, "runtimes"));
             Directory.Delete(Folder, true);
         }
         catch (IOException)
@@ -160,6 +161,12 @@ public sealed class ServiceHost : IDisposable
         foreach (var file in Directory.GetFiles(source))
             File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
         foreach (var dir in Directory.GetDirectories(source))
-            CopyFolder(dir, Path.Combine(target, Path.GetFileName(dir)));
+        {
+            // the native libraries of every platform are large and only read: linked, not copied
+            if (Path.GetFileName(dir) == "runtimes")
+                Directory.CreateSymbolicLink(Path.Combine(target, "runtimes"), dir);
+            else
+                CopyFolder(dir, Path.Combine(target, Path.GetFileName(dir)));
+        }
     }
 }
