@@ -2,7 +2,6 @@ using System.Security;
 using System.Text;
 using System.Xml;
 using GartaRix.Client;
-using GartaRix.Imaging;
 using GartaRix.Integration.Service.Extensions;
 using GartaRix.Integration.Service.Models;
 
@@ -141,37 +140,11 @@ public class GfiJobProcessor : IJobProcessor
         return Task.FromResult(false);
     }
 
+    /// <summary>
+    /// The fax image and an XML data file, as the XML processor writes them.
+    /// </summary>
     public bool CreateReceiveFile(FaxReceive receive, string outputFile, bool dataFile = true)
     {
-        try
-        {
-            var faxFile = Path.ChangeExtension(outputFile, DocumentTools.IsTiff(receive.FaxImage) ? ".tif" : ".pdf");
-            File.WriteAllBytes(faxFile, receive.FaxImage);
-            if (dataFile)
-            {
-                new FaxReceiveFile
-                {
-                    JobId = receive.JobId,
-                    ReceivedOn = receive.ReceivedOn,
-                    FaxResult = receive.FaxResult,
-                    FileName = faxFile,
-                    CalledNumber = receive.CalledNumber,
-                    CallingNumber = receive.CallingNumber,
-                    RemoteId = receive.RemoteId,
-                    ConnectTime = receive.ConnectTime,
-                    ConnectSpeed = receive.ConnectSpeed,
-                    PagesReceived = receive.PagesReceived,
-                    TransactionType = receive.TransactionType,
-                    DocumentParams = receive.DocumentParams,
-                    AnalyzeFormResult = receive.AnalyzeFormResult,
-                }.SerializeObject(outputFile);
-            }
-        }
-        catch (Exception ex)
-        {
-            _logger.LogError("receive file error: " + ex.Message);
-            return false;
-        }
-        return true;
+        return new XmlJobProcessor(_logger, _settings).CreateReceiveFile(receive, outputFile, dataFile);
     }
 }
