@@ -1,11 +1,15 @@
 using Xunit;
+using System.Buffers.Binary;
 using System.Net;
+using System.Net.Http.Headers;
+using System.Text;
 using System.Text.Json.Nodes;
 
 namespace Service.Tests;
 
 /// <summary>
-/// The web pages of the integration service (jobs S1-S4) through the running service.
+/// The web pages (jobs S1-S4) and the IPP fax-out printer (S5) of the integration service, through
+/// the running service.
 /// </summary>
 public class ServicePagesTests : IClassFixture<ServiceHost>
 {
@@ -111,5 +115,78 @@ public class ServicePagesTests : IClassFixture<ServiceHost>
         var response = await client.GetAsync(page);
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains(text, await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task S5_IppPrintJob_IsQueued_ThenCancelled()
+    {
+        using var client = _host.CreateClient();
+
+        var printed = await IppAsync(client, 0x0002, 1, ("phone", "tel:5551234"), Encoding.UTF8.GetBytes("fax body"));
+        Assert.Equal(0x0000, Status(printed));
+        var jobId = Integer(printed, "job-id");
+
+        var queued = await IppAsync(client, 0x0009, 2, jobId: jobId);
+        Assert.Equal(0x0000, Status(queued));
+        Assert.Equal(3, Integer(queued, "job-state")); // pending
+
+        Assert.Equal(0x0000, Status(await IppAsync(client, 0x0008, 3, jobId: jobId)));
+        Assert.Equal(0x0406, Status(await IppAsync(client, 0x0009, 4, jobId: jobId))); // not found
+    }
+
+    /// <summary>
+    /// Posts an IPP/1.1 request (RFC 8010) to ipp/faxout: operation attributes, an optional job
+    /// attribute and document; returns the response bytes.
+    /// </summary>
+    private static async Task<byte[]> IppAsync(HttpClient client, short operation, int requestId,
+        (string Name, string Value)? jobAttribute = null, byte[]? document = null, int? jobId = null)
+    {
+        var s = new MemoryStream();
+        s.Write([0x01, 0x01, (byte)(operation >> 8), (byte)operation, 0, 0, 0, (byte)requestId, 0x01]);
+        Attr(s, 0x47, "attributes-charset", Encoding.UTF8.GetBytes("utf-8"));
+        Attr(s, 0x48, "attributes-natural-language", Encoding.UTF8.GetBytes("en"));
+        Attr(s, 0x45, "printer-uri", Encoding.UTF8.GetBytes("ipp://127.0.0.1/ipp/faxout"));
+        Attr(s, 0x42, "requesting-user-name", Encoding.UTF8.GetBytes("ann"));
+        if (jobId != null)
+            Attr(s, 0x21, "job-id", BitConverter.GetBytes(BinaryPrimitives.ReverseEndianness(jobId.Value)));
+        if (jobAttribute is var (name, value))
+        {
+            s.WriteByte(0x02);
+            Attr(s, 0x41, name, Encoding.UTF8.GetBytes(value));
+        }
+        s.WriteByte(0x03);
+        if (document != null)
+            s.Write(document);
+        var content = new ByteArrayContent(s.ToArray());
+        content.Headers.ContentType = new MediaTypeHeaderValue("application/ipp");
+        var response = await client.PostAsync("/ipp/faxout", content);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        return await response.Content.ReadAsByteArrayAsync();
+    }
+
+    private static void Attr(MemoryStream s, byte tag, string name, byte[] value)
+    {
+        var n = Encoding.UTF8.GetBytes(name);
+        s.WriteByte(tag);
+        s.WriteByte((byte)(n.Length >> 8)); s.WriteByte((byte)n.Length); s.Write(n);
+        s.WriteByte((byte)(value.Length >> 8)); s.WriteByte((byte)value.Length); s.Write(value);
+    }
+
+    private static int Status(byte[] response) => BinaryPrimitives.ReadInt16BigEndian(response.AsSpan(2));
+
+    /// <summary>
+    /// The value of the first 4-byte attribute of that name in the response.
+    /// </summary>
+    private static int Integer(byte[] response, string name)
+    {
+        var n = Encoding.UTF8.GetBytes(name);
+        for (var i = 9; i + 3 + n.Length + 6 <= response.Length; i++)
+        {
+            if (BinaryPrimitives.ReadInt16BigEndian(response.AsSpan(i + 1)) == n.Length
+                && response.AsSpan(i + 3, n.Length).SequenceEqual(n)
+                && BinaryPrimitives.ReadInt16BigEndian(response.AsSpan(i + 3 + n.Length)) == 4)
+                return BinaryPrimitives.ReadInt32BigEndian(response.AsSpan(i + 5 + n.Length));
+        }
+        throw new KeyNotFoundException(name);
     }
 }
