@@ -15,11 +15,6 @@ namespace GartaRix.Imaging.iText
             _memory = memory;
         }
 
-        public virtual int Get(long position)
-        {
-            return position < _memory.Length ? _memory.Span[(int)position] : -1;
-        }
-
         public virtual int Get(long position, byte[] bytes, int off, int len)
         {
             if (position >= _memory.Length)

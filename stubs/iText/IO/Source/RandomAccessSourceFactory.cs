@@ -23,8 +23,6 @@ namespace iText.IO.Source
 
             public ArraySource(byte[] data) => _data = data ?? throw new ArgumentNullException(nameof(data));
 
-            public int Get(long position) => position < _data.Length ? _data[position] : -1;
-
             public int Get(long position, byte[] bytes, int off, int len)
             {
                 if (position >= _data.Length) return -1;
@@ -34,8 +32,6 @@ namespace iText.IO.Source
             }
 
             public long Length() => _data.Length;
-
-            public void Close() { }
         }
     }
 

@@ -112,8 +112,6 @@ namespace iText.Kernel.Pdf
             return writer;
         }
 
-        public bool IsClosed() => _closed;
-
         public void Close()
         {
             if (_closed) return;

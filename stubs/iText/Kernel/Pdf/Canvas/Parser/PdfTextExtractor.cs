@@ -8,14 +8,12 @@ namespace iText.Kernel.Pdf.Canvas.Parser
 {
     public static class PdfTextExtractor
     {
-        /// <summary>The page's text in content order; the strategy keeps it as its result too.</summary>
+        /// <summary>The page's text in content order.</summary>
         public static string GetTextFromPage(PdfPage page, ITextExtractionStrategy strategy)
         {
             var bytes = page.Document.SourceBytes;
             using var document = Pig.PdfDocument.Open(bytes);
-            var text = ContentOrderTextExtractor.GetText(document.GetPage(page.Number), true);
-            (strategy as SimpleTextExtractionStrategy)?.SetResult(text);
-            return text;
+            return ContentOrderTextExtractor.GetText(document.GetPage(page.Number), true);
         }
     }
 }

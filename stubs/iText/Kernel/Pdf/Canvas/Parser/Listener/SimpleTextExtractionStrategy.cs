@@ -5,15 +5,9 @@ namespace iText.Kernel.Pdf.Canvas.Parser.Listener
 {
     public interface ITextExtractionStrategy
     {
-        string GetResultantText();
     }
 
     public class SimpleTextExtractionStrategy : ITextExtractionStrategy
     {
-        private string _text = "";
-
-        public string GetResultantText() => _text;
-
-        internal void SetResult(string text) => _text = text;
     }
 }
