@@ -1,18 +1,9 @@
-using System.Data;
-using GartaRix.Data.SqlGeneration;
-
 namespace GartaRix.Data;
 
 /// <summary>
-/// A query carried to the database as one command.
+/// A query carried to the database as one command; CommandQuery implements it, no caller uses a
+/// member of it.
 /// </summary>
 public interface ICommandQuery
 {
-    string CommandText { get; }
-    CommandType CommandType { get; }
-    Dialect Dialect { get; set; }
-    DataSource DataSource { get; }
-    object CommandParameters { get; }
-    int? CommandTimeout { get; }
-    IDictionary<string, object> OutputParameters { get; }
 }

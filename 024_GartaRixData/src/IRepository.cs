@@ -7,14 +7,9 @@ namespace GartaRix.Data;
 public interface IRepository<T, TKey> where T : class, new()
 {
     IEnumerable<T> Query(IQuery<T> query);
-    TScalar Scalar<TScalar>(IQuery<T> query);
     int Count();
     int Count(SelectQuery<T> query);
     T Insert(T instance, IDbTransaction transaction = null);
-    T Update(T instance, IDbTransaction transaction = null);
-    void Delete(T instance, IDbTransaction transaction = null);
-    void Delete(TKey id, IDbTransaction transaction = null);
-    int DmlOperation(DmlCommandQuery<T> dmlCommandQuery, IDbTransaction transaction = null);
 }
 
 public interface IRepository<T> : IRepository<T, object> where T : class, new()
@@ -27,14 +22,12 @@ public interface IRepository<T> : IRepository<T, object> where T : class, new()
 public interface IAsyncRepository<T, TKey> : IRepository<T, TKey> where T : class, new()
 {
     Task<IEnumerable<T>> QueryAsync(IQuery<T> query, CancellationToken cancellationToken = default);
-    Task<TScalar> ScalarAsync<TScalar>(IQuery<T> query, CancellationToken cancellationToken = default);
     Task<int> CountAsync<TCountQuery>(TCountQuery query, CancellationToken cancellationToken = default) where TCountQuery : CountQuery<T>;
     Task<T> InsertAsync(T instance, IDbTransaction transaction = null, CancellationToken cancellationToken = default);
     Task<T> UpdateAsync(T instance, IDbTransaction transaction = null, CancellationToken cancellationToken = default);
     Task DeleteAsync(T instance, IDbTransaction transaction = null, CancellationToken cancellationToken = default);
     Task DeleteAsync(TKey id, IDbTransaction transaction = null, CancellationToken cancellationToken = default);
     Task<int> DmlOperationAsync(DmlCommandQuery<T> dmlCommandQuery, IDbTransaction transaction = null, CancellationToken cancellationToken = default);
-    Task<IQueryMultipleResult> QueryMultipleAsync(IQuery<T> query, CancellationToken cancellationToken = default);
     IAsyncEnumerable<T> EnumerateAsync(IQuery<T> query, CancellationToken cancellationToken = default);
 }
 

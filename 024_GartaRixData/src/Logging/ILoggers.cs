@@ -8,7 +8,6 @@ public interface IRepositoryLogger
 {
     void LogMethodCall<T>(T instance, [CallerMemberName] string methodName = default);
     void LogMethodCall<T>(IQuery<T> query, [CallerMemberName] string methodName = default) where T : class, new();
-    void LogMethodCall<T, TReturn>(IQuery<T> query, [CallerMemberName] string methodName = default) where T : class, new();
 }
 
 public interface IDbCommandLogger

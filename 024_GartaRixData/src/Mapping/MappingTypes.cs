@@ -46,5 +46,4 @@ public interface IMappingProvider
     int? Length(PropertyInfo propertyInfo);
     int? Order(PropertyInfo propertyInfo);
     OrderColumnDirection? OrderDirection(PropertyInfo propertyInfo);
-    bool IsJson(PropertyInfo propertyInfo);
 }
