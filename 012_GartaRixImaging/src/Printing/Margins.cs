@@ -13,12 +13,12 @@ namespace GartaRix.Imaging.Printing
             Bottom = bottom;
         }
 
-        public int Left { get; set; }
+        public int Left { get; }
 
-        public int Right { get; set; }
+        public int Right { get; }
 
-        public int Top { get; set; }
+        public int Top { get; }
 
-        public int Bottom { get; set; }
+        public int Bottom { get; }
     }
 }

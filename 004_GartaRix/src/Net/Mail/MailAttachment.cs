@@ -1,11 +1,9 @@
-using System.IO;
-
 namespace GartaRix.Net.Mail
 {
+    /// <summary>
+    /// Named by ISmtpClient's attachment parameters; no caller makes or reads one.
+    /// </summary>
     public class MailAttachment
     {
-        public string FileName { get; set; }
-
-        public Stream Content { get; set; }
     }
 }
