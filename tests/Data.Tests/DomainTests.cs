@@ -2,17 +2,12 @@ using System.Data;
 using System.Text;
 using GartaRix.Caching;
 using GartaRix.Data;
-using GartaRix.Data.Dapper;
-using GartaRix.Data.Mapping;
-using GartaRix.Data.Mapping.Attributes;
-using GartaRix.Data.Sqlite;
 using GartaRix.Data.SqlGeneration;
 using GartaRix.Domain.CoverPages;
 using GartaRix.Domain.Mail;
 using GartaRix.Domain.TimeZones;
 using GartaRix.Net.Mail;
 using GartaRix.Serialization;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -22,7 +17,7 @@ namespace Data.Tests;
 /// 009's services wired as a caller wires them (AddDataAccess, the SQLite provider, AddDapper,
 /// AddTimeZoneServices, AddGartaRixEmail) over a SQLite file holding the tables their SQL reads.
 /// </summary>
-public sealed class DomainDatabase : IDisposable
+public sealed class DomainDatabase : SqliteDatabase
 {
     private const string Schema = @"
         CREATE TABLE TimeZones (TimeZoneId INTEGER PRIMARY KEY, IanaId TEXT, MicrosoftId TEXT, Name TEXT, UtcOffset INTEGER,
@@ -40,43 +35,19 @@ public sealed class DomainDatabase : IDisposable
         INSERT INTO EFaxSettings VALUES ('old.example.test', 25, 'old', 'old', 0, 'old@example.test', 'Old', 0),
             ('127.0.0.1', 2525, 'fax', 'secret', 1, 'alerts@example.test', 'Fax Alerts', 1);";
 
-    private readonly string _folder = Directory.CreateTempSubdirectory("domain-tests").FullName;
-
+    // MailSettings is mapped from 009's assembly; the test assembly's entities stay mapped too.
     public DomainDatabase()
+        : base(services =>
+        {
+            services.AddSingleton<ISmtpClientFactory>(new RecordingSmtpClientFactory());
+            services.AddTimeZoneServices().AddGartaRixEmail();
+        }, typeof(MailSettings).Assembly, typeof(Item).Assembly)
     {
-        // MailSettings is mapped from 009's assembly; the test assembly's entities stay mapped too.
-        ClassDescriptor.SetMappingProvider(new AttributeMappingProvider(typeof(MailSettings).Assembly, typeof(Item).Assembly));
-        var configuration = new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string>
-            {
-                ["ConnectionStrings:Default"] = $"Data Source={Path.Combine(_folder, "domain.db")}"
-            })
-            .Build();
-
-        var services = new ServiceCollection();
-        services.AddSingleton<IConfiguration>(configuration);
-        services.AddSerialization().AddSystemTextJson();
-        services.AddDataAccess("Default")
-            .AddSqlite()
-            .AddDapper(options => options.DefaultDataSource = DataSource.Default, Dialects.Sqlite);
-        services.AddSingleton<ISmtpClientFactory>(Mail);
-        services.AddTimeZoneServices().AddGartaRixEmail();
-        Services = services.BuildServiceProvider();
-
         using var cn = Services.GetRequiredService<IConnectionFactory>().GetConnection();
         cn.ExecuteNonQuery(Schema);
     }
 
-    public ServiceProvider Services { get; }
-
-    public RecordingSmtpClientFactory Mail { get; } = new();
-
-    public void Dispose()
-    {
-        Services.Dispose();
-        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-        Directory.Delete(_folder, true);
-    }
+    public RecordingSmtpClientFactory Mail => (RecordingSmtpClientFactory)Services.GetRequiredService<ISmtpClientFactory>();
 }
 
 public class DomainTests : IClassFixture<DomainDatabase>

@@ -19,13 +19,18 @@ namespace Data.Tests;
 /// The data layer wired as a caller wires it: mapping provider, JSON serializer, AddDataAccess,
 /// the SQLite provider and AddDapper, over a SQLite file in a temporary folder.
 /// </summary>
-public sealed class SqliteDatabase : IDisposable
+public class SqliteDatabase : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("data-tests").FullName;
 
-    public SqliteDatabase()
+    public SqliteDatabase() : this(_ => { }, typeof(Item).Assembly)
     {
-        ClassDescriptor.SetMappingProvider(new AttributeMappingProvider(typeof(Item).Assembly));
+    }
+
+    /// <summary>For a fixture that maps more assemblies and registers services of its own.</summary>
+    protected SqliteDatabase(Action<IServiceCollection> addServices, params System.Reflection.Assembly[] mappedAssemblies)
+    {
+        ClassDescriptor.SetMappingProvider(new AttributeMappingProvider(mappedAssemblies));
         var configuration = new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string>
             {
@@ -39,6 +44,7 @@ public sealed class SqliteDatabase : IDisposable
         services.AddDataAccess("Default")
             .AddSqlite()
             .AddDapper(options => options.DefaultDataSource = DataSource.Default, Dialects.Sqlite);
+        addServices(services);
         Services = services.BuildServiceProvider();
     }
 
