@@ -4,11 +4,11 @@ namespace Spire.License
 {
     public static class LicenseProvider
     {
-        private static string _licenseFileName;
-
+        /// <summary>
+        /// The name is not kept: LoadLicense loads nothing from it.
+        /// </summary>
         public static void SetLicenseFileName(string licenseFileName)
         {
-            _licenseFileName = licenseFileName;
         }
 
         /// <summary>
