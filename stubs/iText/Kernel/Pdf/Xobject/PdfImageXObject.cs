@@ -3,6 +3,7 @@
 // (DCTDecode) data is handed back as it is; CCITT fax data is decoded with iTextSharp.LGPLv2.Core's
 // TiffFaxDecoder, other data with its stream filters, and the pixels are handed back as a PNG.
 using System;
+using System.Buffers.Binary;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -89,8 +90,8 @@ namespace iText.Kernel.Pdf.Xobject
             var png = new MemoryStream();
             png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
             var header = new byte[13];
-            BigEndian(header, 0, width);
-            BigEndian(header, 4, height);
+            BinaryPrimitives.WriteInt32BigEndian(header, width);
+            BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
             header[8] = (byte)bits;
             header[9] = (byte)(components == 3 ? 2 : 0);
             Chunk(png, "IHDR", header);
@@ -102,13 +103,13 @@ namespace iText.Kernel.Pdf.Xobject
         private static void Chunk(Stream png, string type, byte[] data)
         {
             var head = new byte[4];
-            BigEndian(head, 0, data.Length);
+            BinaryPrimitives.WriteInt32BigEndian(head, data.Length);
             png.Write(head);
             var typeAndData = new byte[4 + data.Length];
             Encoding.ASCII.GetBytes(type, 0, 4, typeAndData, 0);
             data.CopyTo(typeAndData, 4);
             png.Write(typeAndData);
-            BigEndian(head, 0, (int)Crc32(typeAndData));
+            BinaryPrimitives.WriteUInt32BigEndian(head, Crc32(typeAndData));
             png.Write(head);
         }
 
@@ -121,14 +122,6 @@ namespace iText.Kernel.Pdf.Xobject
                 for (var i = 0; i < 8; i++) crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
             }
             return ~crc;
-        }
-
-        private static void BigEndian(byte[] buffer, int offset, int value)
-        {
-            buffer[offset] = (byte)(value >> 24);
-            buffer[offset + 1] = (byte)(value >> 16);
-            buffer[offset + 2] = (byte)(value >> 8);
-            buffer[offset + 3] = (byte)value;
         }
     }
 }
