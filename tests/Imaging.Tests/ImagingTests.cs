@@ -33,7 +33,6 @@ public class ImagingTests
     public void FaxTiffAndJpegBecomeOnePdfWithAPagePerImage()
     {
         var pdf = Get<IImageToPdfConverter>().ConvertToPdf(new[] { Samples.FaxTiff(), Samples.Jpeg() });
-        Samples.Keep("fax-and-jpeg.pdf", pdf);
 
         Assert.Equal(3, Get<IPdfPageCountProvider>().GetPageCount(pdf));
         Assert.Equal(3, ImageHelper.GetPageCount(pdf));
@@ -53,7 +52,6 @@ public class ImagingTests
     public void TiffsThatITextCannotReadOrStretchStillGiveAPageEach(Compression compression, float yResolution)
     {
         var pdf = Get<IImageToPdfConverter>().ConvertToPdf(Samples.FaxTiff(2, compression, yResolution));
-        Samples.Keep($"tiff-{compression}.pdf", pdf);
 
         Assert.Equal(2, Get<IPdfPageCountProvider>().GetPageCount(pdf));
     }
@@ -84,7 +82,6 @@ public class ImagingTests
             o.TextAlignment = TextAlignment.Center;
             o.FontFamilies = new[] { "NoSuchFont", "Courier" };
         });
-        Samples.Keep("text.pdf", pdf);
 
         using var doc = PdfDocument.Open(pdf);
         var page = doc.GetPage(1);
@@ -113,7 +110,6 @@ public class ImagingTests
 
         var ok = Get<IPdfCoverPageCreator>().Create(new MemoryStream(template), new MemoryStream(TextPdf("The document itself")), output, model);
         var pdf = output.ToArray();
-        Samples.Keep("cover.pdf", pdf);
 
         Assert.True(ok);
         Assert.Equal(2, Get<IPdfPageCountProvider>().GetPageCount(pdf));
@@ -160,7 +156,6 @@ public class ImagingTests
         var second = TextPdf("Second document");
 
         var merged = Get<IPdfMerger>().Merge(new[] { first, second });
-        Samples.Keep("merged.pdf", merged);
 
         Assert.Equal(3, Get<IPdfPageCountProvider>().GetPageCount(new MemoryStream(merged)));
         Assert.Contains("Second document", PageTexts(merged)[2]);
@@ -173,7 +168,6 @@ public class ImagingTests
         var pdf = Get<IPdfMerger>().Merge(new[] { TextPdf("one"), TextPdf("two") });
 
         var turned = rotator.RotatePage(pdf, 2, 90);
-        Samples.Keep("rotated.pdf", turned.ToArray());
 
         Assert.Equal(0, rotator.GetPageRotation(turned, 1));
         Assert.Equal(90, rotator.GetPageRotation(new MemoryStream(turned.ToArray()), 2));
@@ -190,7 +184,6 @@ public class ImagingTests
         var tiff = Samples.FaxTiff();
 
         var turned = rotator.RotatePage(tiff, 2, 90).ToArray();
-        Samples.Keep("rotated.tif", turned);
 
         Assert.Equal(0, rotator.GetPageRotation(turned, 1));
         Assert.Equal(90, rotator.GetPageRotation(turned, 2));
@@ -225,8 +218,6 @@ public class ImagingTests
 
         var faxTiff = converter.ConvertToTiff(faxPdf);
         var jpegTiff = converter.ConvertToTiff(jpegPdf);
-        Samples.Keep("from-fax-pdf.tif", faxTiff);
-        Samples.Keep("from-jpeg-pdf.tif", jpegTiff);
 
         Assert.Equal(2, ImageHelper.GetPageCount(faxTiff));
         for (var page = 1; page <= 2; page++)

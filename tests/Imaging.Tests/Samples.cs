@@ -114,11 +114,4 @@ internal static class Samples
         Assert.True(tiff.ReadRGBAImageOriented(width, height, raster, Orientation.TOPLEFT));
         return raster.Select(p => Tiff.GetR(p) < 128).ToArray();
     }
-
-    /// <summary>Writes a result where IMAGING_TEST_OUT points, to look at once by hand.</summary>
-    public static void Keep(string name, byte[] data)
-    {
-        var folder = Environment.GetEnvironmentVariable("IMAGING_TEST_OUT");
-        if (!string.IsNullOrEmpty(folder)) File.WriteAllBytes(Path.Combine(folder, name), data);
-    }
 }
