@@ -17,7 +17,6 @@ public interface IAsyncQueryHandler<T> where T : class, new()
 /// </summary>
 public interface IQueryMultipleResult : IDisposable
 {
-    bool Ended { get; }
     Task<IEnumerable<T>> NextAsync<T>();
 }
 
