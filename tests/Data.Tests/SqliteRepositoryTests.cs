@@ -150,6 +150,19 @@ public class SqliteRepositoryTests : IClassFixture<SqliteDatabase>
     }
 
     [Fact]
+    public async Task Inserts_bind_a_null_column_as_null()
+    {
+        var factory = _services.GetRequiredService<IConnectionFactory>();
+        await factory.ExecuteCreateTableAsync<Category>((DataSource)null);
+        await factory.ExecuteInsertAsync(new Category { Name = null });
+        await _services.GetRequiredService<IBulkProcessor<Category>>().BulkInsertAsync(null, new[] { new Category { Name = "Bulk" }, new Category() });
+
+        var names = (await _services.GetRequiredService<IAsyncRepository<Category>>().QueryAsync(new SelectAllQuery<Category>())).Select(x => x.Name);
+        Assert.Equal(2, names.Count(x => x == null));
+        Assert.Contains("Bulk", names);
+    }
+
+    [Fact]
     public async Task A_failing_command_is_reported_with_its_text()
     {
         var notes = _services.GetRequiredService<IAsyncRepository<Item>>();

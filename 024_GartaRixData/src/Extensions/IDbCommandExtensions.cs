@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Runtime.CompilerServices;
 
@@ -12,7 +13,7 @@ namespace GartaRix.Data.Extensions
       // attached before returning to allow chained calls.
       var param = command.CreateParameter();
       param.ParameterName = name;
-      param.Value = value;
+      param.Value = value ?? DBNull.Value;
       command.Parameters.Add(param);
       return command;
     }
