@@ -79,6 +79,11 @@ namespace GartaRix.Integration.Service
             get { return _account; }
         }
 
+        /// <summary>
+        /// The job processors JobProcessor.Load built from the settings, in configured order.
+        /// </summary>
+        public IList<IJobProcessor> Processors => _processors;
+
         public SchedulerService(
             ILogger<SchedulerService> logger,
             IAsyncRepository<Models.Inbox> inbox,

@@ -98,6 +98,8 @@ namespace GartaRix.Integration.Service
             services.AddSingleton<SchedulerService>();
             services.AddSingleton<ISchedulerService>(sp => sp.GetRequiredService<SchedulerService>());
             services.AddHostedService(sp => sp.GetRequiredService<SchedulerService>());
+            // job intake: the Send queue folders to Outbox rows
+            services.AddHostedService<QueueService>();
 
             if (settings.SmtpServer?.Enabled == true)
                 services.AddHostedService<SmtpService>();
