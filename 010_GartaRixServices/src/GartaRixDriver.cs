@@ -887,9 +887,12 @@ namespace GartaRix.Services
                                         _faxEvents[channel].PagesDelivered = faxEvent.PagesDelivered;
                                         ResetChannelTimeout(channel);
 
-                                        // update the current channel state
+                                        // update the current channel state: the service reports the
+                                        // remote call phase, and a job still held here is dialing or
+                                        // waiting; the channel goes idle once its send event is reported
                                         if (faxEvent.State != FaxState.Unknown) {
-                                            SetChannelState(channel, faxEvent.State);
+                                            SetChannelState(channel, faxEvent.State == FaxState.Dialing ?
+                                                ChannelState.ChannelDialing : ChannelState.ChannelWaiting);
                                         }
                                     }
 
