@@ -171,7 +171,7 @@ namespace GartaRix.Data
 		/// <summary>
 		/// Insert item.
 		/// </summary>
-		public bool Insert(ZenbeRexDataSet.ZenbeRexOutboxRow item, int faxResult, int extendedResult, int connectSpeed, String remoteId, int totalPages, int totalConnectTime, int connectorId)
+		public bool Insert(EFaxDataSet.EFaxOutboxRow item, int faxResult, int extendedResult, int connectSpeed, String remoteId, int totalPages, int totalConnectTime, int connectorId)
 		{
 			if(!Connect())
 			{
