@@ -225,7 +225,7 @@ namespace GartaRix
                 chan.SendEnabled = _sendEnable;
                 chan.ReceiveEnabled = _receiveEnable;
                 chan.GreetingType = GreetingTypes.None;
-                chan.FaxReceiveFormat = FaxReceiveFormats.Tif;
+                chan.FaxReceiveFormat = WelsaRix.Common.FaxReceiveFormats.Tif;
 
                 try
                 {
@@ -559,9 +559,9 @@ namespace GartaRix
 
             var processor = new PerformanceCounter("Processor", "% Processor Time", "_Total");
 
-            _connectors.SetServiceState(ServiceState.Run);
+            _connectors.SetServiceState(ServiceState.Running);
             _connectors.SetServiceStartTime(DateTime.UtcNow);
-            _connectors.SetServiceControlState(ServiceControl.None);
+            _connectors.SetServiceControlState(ServiceControl.Nothing);
 
             _lastActive = -1;
             int curCPU = 0;
@@ -686,8 +686,8 @@ namespace GartaRix
                 _busy = false;
             }
             // shutdown connection thread
-            _connectors.SetServiceState(ServiceState.Idle);
-            _connectors.SetServiceControlState(ServiceControl.None);
+            _connectors.SetServiceState(ServiceState.Stopped);
+            _connectors.SetServiceControlState(ServiceControl.Nothing);
             _connectors.SetActivePorts(0);
 
             if (Properties.Settings.Default.ServiceBroker && _outboxNotifier != null)
@@ -1056,10 +1056,10 @@ namespace GartaRix
                     case ServiceControl.Resume:
                         // resume
                         _hold = false;
-                        _connectors.SetServiceState(ServiceState.Run);
+                        _connectors.SetServiceState(ServiceState.Running);
                         _faxServer.Resume();
                         break;
-                    case ServiceControl.SetQueue:
+                    case ServiceControl.UpdateService:
                         SetWorkQueue(factory.GetServiceQueue());
                         break;
                     case ServiceControl.Stop:
