@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using GartaRix.Web.Rest;
+using FaxResult = GartaRix.Client.FaxResult;
 
 namespace GartaRix.IM
 {

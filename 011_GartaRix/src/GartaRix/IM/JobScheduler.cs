@@ -642,6 +642,7 @@ namespace GartaRix.IM
 			transport.SetCredentials(
 				Configuration.Account.User,
 				Configuration.Account.Password);
+			transport.SetServiceUrl(Configuration.Account.Service);
 
 			while (true)
 			{

@@ -1,5 +1,6 @@
 using System;
 using System.Xml.Serialization;
+using GartaRix.Client;
 
 namespace GartaRix.Web.Rest
 {
