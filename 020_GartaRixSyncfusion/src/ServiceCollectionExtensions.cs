@@ -1,10 +1,12 @@
 using System;
 
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
 using GartaRix.Imaging.Pdf;
+using GartaRix.IO;
 
 using Syncfusion.Licensing;
 
@@ -37,6 +39,9 @@ namespace GartaRix.Syncfusion
                 // is in effect.
                 SyncfusionLicenseProvider.RegisterLicense(options.Value.LicenseKey);
             }
+
+            // The cover page creator takes an IMemoryStreamFactory; pooled streams unless the caller registered one.
+            serviceCollection.TryAddSingleton<IMemoryStreamFactory, RecyclableMemoryStreamFactory>();
 
             // Converters are singletons: they keep no per-call state, so one instance serves every
             // request.
