@@ -1,8 +1,8 @@
 // Stands in for the hosted fax service that GartaRix.Client (003) talks to: its REST API under
 // /rest/3.0/api and its TLS push channel. Plain and in memory: accounts and API keys come from a
 // data file, sends are accepted and completed after a delay, received faxes are TIFF files dropped
-// into an inbox folder per account. It listens on 127.0.0.1 only, with its own self-signed
-// certificate.
+// into an inbox folder per account (a subfolder names the called number). It listens on 127.0.0.1
+// only, with its own self-signed certificate.
 using System.Buffers.Binary;
 using System.Collections.Concurrent;
 using System.Net;
@@ -336,7 +336,8 @@ public class FaxServiceHost : IAsyncDisposable
 
     /// <summary>
     /// Takes each .tif/.tiff file left in an account's inbox folder for a second as a received fax
-    /// (calling number = file name), removes the file and pushes the fax.
+    /// (calling number = file name; called number = the name of the subfolder it was dropped in,
+    /// else the account's fax number), removes the file and pushes the fax.
     /// </summary>
     private async Task WatchInboxAsync()
     {
@@ -344,7 +345,7 @@ public class FaxServiceHost : IAsyncDisposable
         {
             foreach (var account in _accounts)
             {
-                foreach (var file in Directory.EnumerateFiles(InboxFolder(account)))
+                foreach (var file in Directory.EnumerateFiles(InboxFolder(account), "*", SearchOption.AllDirectories))
                 {
                     string ext = Path.GetExtension(file).ToLowerInvariant();
                     if ((ext != ".tif" && ext != ".tiff") || File.GetLastWriteTimeUtc(file) > DateTime.UtcNow.AddSeconds(-1))
@@ -375,6 +376,8 @@ public class FaxServiceHost : IAsyncDisposable
         File.Delete(file);
         int pages = CountPages(image);
         string caller = Path.GetFileNameWithoutExtension(file);
+        string folder = Path.GetDirectoryName(file);
+        string called = folder == InboxFolder(account) ? account.FaxNumber : Path.GetFileName(folder);
         var fax = new FaxReceive
         {
             JobId = Guid.NewGuid(),
@@ -384,7 +387,7 @@ public class FaxServiceHost : IAsyncDisposable
             ConnectSpeed = 14400,
             RemoteId = caller,
             CallingNumber = caller,
-            CalledNumber = account.FaxNumber,
+            CalledNumber = called,
             ReceivedOn = DateTime.UtcNow,
             FaxImage = image,
             TransactionType = TransactionType.Fax,
