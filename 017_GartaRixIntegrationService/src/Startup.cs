@@ -100,6 +100,14 @@ namespace GartaRix.Integration.Service
             services.AddHostedService(sp => sp.GetRequiredService<SchedulerService>());
             // job intake: the Send queue folders to Outbox rows
             services.AddHostedService<QueueService>();
+            // Inbound faxes; the scheduler hands it the push receive events. Unrouted faxes go to
+            // the Receive queue, so it runs only with one.
+            if (settings.Queues.Any(q => q.Type == QueueType.Receive))
+            {
+                services.AddSingleton<ReceiverService>();
+                services.AddSingleton<IReceiverService>(sp => sp.GetRequiredService<ReceiverService>());
+                services.AddHostedService(sp => sp.GetRequiredService<ReceiverService>());
+            }
 
             if (settings.SmtpServer?.Enabled == true)
                 services.AddHostedService<SmtpService>();
