@@ -6,6 +6,9 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using GartaRix.Integration.Service;
 
+// each service run takes the machine-wide settings file while it runs: one at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Service.Tests;
 
 /// <summary>
@@ -21,6 +24,14 @@ public sealed class ServiceHost : IDisposable
     private readonly bool _sharedSettings;
 
     public ServiceHost()
+        : this(null, null)
+    {
+    }
+
+    /// <summary>
+    /// configure edits the settings before the start; environment is added to the service's.
+    /// </summary>
+    internal ServiceHost(Action<JsonNode> configure, IDictionary<string, string> environment)
     {
         Folder = Path.Combine(Path.GetTempPath(), "eris-" + Guid.NewGuid().ToString("N"));
         CopyFolder(AppContext.BaseDirectory, Folder);
@@ -45,6 +56,7 @@ public sealed class ServiceHost : IDisposable
         foreach (var service in settings["Settings"]!["PrintServices"]!.AsArray())
             if ((string)service!["Type"]! == "Ipp")
                 service["Port"] = FreePort();
+        configure?.Invoke(settings);
         File.WriteAllText(SettingsFile, settings.ToJsonString());
 
         var dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
@@ -58,6 +70,8 @@ public sealed class ServiceHost : IDisposable
                 UseShellExecute = false
             }
         };
+        foreach (var variable in environment ?? new Dictionary<string, string>())
+            _process.StartInfo.Environment[variable.Key] = variable.Value;
         _process.OutputDataReceived += (_, e) => { lock (_log) _log.WriteLine(e.Data); };
         _process.ErrorDataReceived += (_, e) => { lock (_log) _log.WriteLine(e.Data); };
         _process.Start();
@@ -146,7 +160,7 @@ public sealed class ServiceHost : IDisposable
         }
     }
 
-    private static int FreePort()
+    internal static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
