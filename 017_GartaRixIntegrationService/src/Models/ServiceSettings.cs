@@ -62,7 +62,7 @@ namespace GartaRix.Integration.Service.Models
         public string PreExec { get; set; }
         public AttachmentFormat AttachmentFormat { get; set; }
         public DataFileFormat DataFileFormat { get; set; }
-        public List<Notification> Notifications { get; set; }
+        public List<Notification> Notifications { get; set; } = new List<Notification>();
         public List<Webhook> Webhooks { get; set; }
 
         /// <summary>
