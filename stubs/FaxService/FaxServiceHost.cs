@@ -36,6 +36,8 @@ public class FaxServiceOptions
     public int PushPort { get; set; } = 4443;
     /// <summary>Time from accepting a send to its completion.</summary>
     public TimeSpan CompleteAfter { get; set; } = TimeSpan.FromSeconds(3);
+    /// <summary>Dial numbers whose sends end as LineBusy instead of Success.</summary>
+    public string[] BusyNumbers { get; set; } = Array.Empty<string>();
     /// <summary>Names the certificate is made for (127.0.0.1 is always added).</summary>
     public string[] HostNames { get; set; } = { "connect.gartarix.net", "localhost" };
 }
@@ -292,8 +294,16 @@ public class FaxServiceHost : IAsyncDisposable
             RemoteId = status.DialNumber,
             CompletedOn = DateTime.UtcNow
         };
+        if (_options.BusyNumbers.Contains(status.DialNumber))
+        {
+            done.FaxResult = FaxResult.LineBusy;
+            done.PagesDelivered = 0;
+            done.ConnectTime = 0;
+            done.ConnectSpeed = 0;
+            done.RemoteId = null;
+        }
         _jobs[jobId] = (account, done);
-        _log.LogInformation("{Account}: send {JobId} completed, {Pages} page(s)", account.Account.Account, jobId, pages);
+        _log.LogInformation("{Account}: send {JobId} completed, {Result}, {Pages} page(s)", account.Account.Account, jobId, done.FaxResult, done.PagesDelivered);
         Push(account, "FaxStatus", done);
     }
 

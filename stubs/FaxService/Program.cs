@@ -1,5 +1,6 @@
 // Stand-in for the hosted fax service (see FaxServiceHost.cs). Runs until Ctrl+C.
 // Options: --data <accounts.json> --work <folder> --port <https port> --push-port <port> --complete-after <seconds>
+//          --busy <number,number...> (sends to these numbers end as LineBusy)
 using FaxService;
 
 var options = new FaxServiceOptions();
@@ -12,6 +13,7 @@ for (int i = 0; i + 1 < args.Length; i += 2)
         case "--port": options.Port = int.Parse(args[i + 1]); break;
         case "--push-port": options.PushPort = int.Parse(args[i + 1]); break;
         case "--complete-after": options.CompleteAfter = TimeSpan.FromSeconds(double.Parse(args[i + 1])); break;
+        case "--busy": options.BusyNumbers = args[i + 1].Split(',', StringSplitOptions.RemoveEmptyEntries); break;
         default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
     }
 }
