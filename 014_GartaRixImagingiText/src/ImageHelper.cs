@@ -13,7 +13,7 @@ namespace GartaRix
         public static bool IsTiff(byte[] data) => DocumentTools.IsTiff(data);
 
         /// <summary>
-        /// The page count of a PDF or TIFF; other data counts as one page.
+        /// The page count of a PDF or TIFF; other data has no pages (0).
         /// </summary>
         public static int GetPageCount(byte[] data)
         {
@@ -21,7 +21,7 @@ namespace GartaRix
                 return new iTextPdfPageCountProvider().GetPageCount(data);
             if (DocumentTools.IsTiff(data))
                 return TiffImageData.GetNumberOfPages(data);
-            return 1;
+            return 0;
         }
     }
 }

@@ -122,7 +122,7 @@ public class ServicePagesTests : IClassFixture<ServiceHost>
     {
         using var client = _host.CreateClient();
 
-        var printed = await IppAsync(client, 0x0002, 1, ("phone", "tel:5551234"), Encoding.UTF8.GetBytes("fax body"));
+        var printed = await IppAsync(client, 0x0002, 1, ("phone", "tel:5551234"), OnePagePdf);
         Assert.Equal(0x0000, Status(printed));
         var jobId = Integer(printed, "job-id");
 
@@ -134,11 +134,18 @@ public class ServicePagesTests : IClassFixture<ServiceHost>
         Assert.Equal(0x0406, Status(await IppAsync(client, 0x0009, 4, jobId: jobId))); // not found
     }
 
+    // a one-page PDF, as print clients send documents
+    internal static readonly byte[] OnePagePdf = Encoding.ASCII.GetBytes(
+        "%PDF-1.4\n1 0 obj <</Type/Catalog/Pages 2 0 R>> endobj\n2 0 obj <</Type/Pages/Kids[3 0 R]/Count 1>> endobj\n" +
+        "3 0 obj <</Type/Page/Parent 2 0 R/MediaBox[0 0 612 792]>> endobj\n" +
+        "xref\n0 4\n0000000000 65535 f \n0000000009 00000 n \n0000000054 00000 n \n0000000105 00000 n \n" +
+        "trailer <</Size 4/Root 1 0 R>>\nstartxref\n170\n%%EOF\n");
+
     /// <summary>
     /// Posts an IPP/1.1 request (RFC 8010) to ipp/faxout: operation attributes, an optional job
     /// attribute and document; returns the response bytes.
     /// </summary>
-    private static async Task<byte[]> IppAsync(HttpClient client, short operation, int requestId,
+    internal static async Task<byte[]> IppAsync(HttpClient client, short operation, int requestId,
         (string Name, string Value)? jobAttribute = null, byte[]? document = null, int? jobId = null)
     {
         var s = new MemoryStream();
@@ -172,12 +179,12 @@ public class ServicePagesTests : IClassFixture<ServiceHost>
         s.WriteByte((byte)(value.Length >> 8)); s.WriteByte((byte)value.Length); s.Write(value);
     }
 
-    private static int Status(byte[] response) => BinaryPrimitives.ReadInt16BigEndian(response.AsSpan(2));
+    internal static int Status(byte[] response) => BinaryPrimitives.ReadInt16BigEndian(response.AsSpan(2));
 
     /// <summary>
     /// The value of the first 4-byte attribute of that name in the response.
     /// </summary>
-    private static int Integer(byte[] response, string name)
+    internal static int Integer(byte[] response, string name)
     {
         var n = Encoding.UTF8.GetBytes(name);
         for (var i = 9; i + 3 + n.Length + 6 <= response.Length; i++)
