@@ -56,6 +56,8 @@ public sealed class ServiceHost : IDisposable
         foreach (var service in settings["Settings"]!["PrintServices"]!.AsArray())
             if ((string)service!["Type"]! == "Ipp")
                 service["Port"] = FreePort();
+        // no fax service answers there unless a test starts one and points the service at it
+        settings["Settings"]!["ServiceUrl"] = $"https://127.0.0.1:{FreePort()}/rest/3.0/api";
         configure?.Invoke(settings);
         File.WriteAllText(SettingsFile, settings.ToJsonString());
 
