@@ -106,7 +106,7 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
     /// <summary>
     /// A one-page PDF showing text, with empty text fields of the given names.
     /// </summary>
-    private static byte[] Pdf(string text, params string[] fields)
+    internal static byte[] Pdf(string text, params string[] fields)
     {
         var widgets = string.Join(" ", fields.Select((_, i) => $"{6 + i} 0 R"));
         var content = $"BT /F1 12 Tf 72 720 Td ({text}) Tj ET";
