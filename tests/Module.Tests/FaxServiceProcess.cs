@@ -18,6 +18,8 @@ namespace Module.Tests;
 public sealed class FaxServiceProcess : IDisposable
 {
     public const string ApiKey = "YOURAPIKEYHERE";
+    /// <summary>Sends to this number end as LineBusy.</summary>
+    public const string BusyNumber = "5550100501";
 
     private readonly Process _process;
     private readonly List<string> _lines = new List<string>();
@@ -27,7 +29,7 @@ public sealed class FaxServiceProcess : IDisposable
         Folder = Path.Combine(Path.GetTempPath(), "module-tests-" + Guid.NewGuid().ToString("N"));
         string service = typeof(FaxServiceProcess).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
             .First(a => a.Key == "FaxService").Value;
-        _process = Start("dotnet", $"\"{service}\" --work \"{Folder}\" --port 0 --push-port 0 --complete-after 1", true);
+        _process = Start("dotnet", $"\"{service}\" --work \"{Folder}\" --port 0 --push-port 0 --complete-after 1 --busy {BusyNumber}", true);
         string banner = WaitForLine(l => l.StartsWith("fax service stand-in: "), TimeSpan.FromSeconds(60));
         ServiceUrl = "https://localhost:" + Regex.Match(banner, @"127\.0\.0\.1:(\d+)/").Groups[1].Value + "/rest/3.0/api";
 
@@ -60,6 +62,12 @@ public sealed class FaxServiceProcess : IDisposable
             Thread.Sleep(200);
         } while (DateTime.UtcNow < until);
         return null;
+    }
+
+    public int CountLines(Func<string, bool> match)
+    {
+        lock (_lines)
+            return _lines.Count(match);
     }
 
     public void Dispose()

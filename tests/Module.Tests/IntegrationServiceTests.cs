@@ -85,6 +85,22 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
     }
 
     [Fact]
+    public void BusyNumberIsRedialledBusyRetryTimesThenReported()
+    {
+        string tiff = Tiff("page.tif", "Busy");
+        StartService(FaxServiceProcess.ApiKey);
+        File.WriteAllText(Path.Combine(Send, "busy.xml"),
+            $"<FaxJob><Recipient>{FaxServiceProcess.BusyNumber}</Recipient><Attachment>{tiff}</Attachment></FaxJob>");
+
+        // busy retry 1: the first call and one redial, then the status file
+        Assert.True(Eventually(() => File.Exists(Path.Combine(Status, "busy.xml")), 90));
+        var status = new XmlDocument();
+        status.Load(Path.Combine(Status, "busy.xml"));
+        Assert.Equal("LineBusy", status.SelectSingleNode("/FaxStatus/FaxResult").InnerText);
+        Assert.Equal(2, _faxService.CountLines(l => l.Contains("to " + FaxServiceProcess.BusyNumber + " accepted")));
+    }
+
+    [Fact]
     public void ReceivedFaxIsWrittenWithDescriptorUnderItsCalledNumberAndMarkedReceived()
     {
         string tiff = Tiff("incoming.tif", "Incoming");
@@ -162,7 +178,7 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
 <configuration>
   <account><transport>gartarix</transport><service>{_faxService.ServiceUrl}</service><user></user><password></password></account>
   <defaults><localid>Module Tests</localid></defaults>
-  <scheduler><busyretry>0</busyretry><busyinterval>120</busyinterval><callconcurrence>1</callconcurrence></scheduler>
+  <scheduler><busyretry>1</busyretry><busyinterval>1</busyinterval><callconcurrence>1</callconcurrence></scheduler>
   <notifications>
     <notification id=""status""><type>file</type><path>{Status}</path><pattern>{{jobfile}}.xml</pattern></notification>
   </notifications>
