@@ -132,8 +132,7 @@ public class QueueService : BackgroundService
             if (jobFile.EndsWith(".bad", StringComparison.OrdinalIgnoreCase))
                 continue;
 
-            if (!string.IsNullOrEmpty(queue.PreExec))
-                await new ProcessLauncher(_logger).StartAsync(queue.PreExec, jobFile);
+            await new ProcessLauncher(_logger).StartAsync(queue.PreExec, jobFile);
 
             jobFiles.Add((jobFile, GetJobProcessor(jobFile, processors)));
         }

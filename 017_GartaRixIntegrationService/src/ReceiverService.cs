@@ -165,7 +165,7 @@ namespace GartaRix.Integration.Service
                 var route = await FindRouteAsync(receive.CalledNumber);
                 var notifications = route != null
                     ? new List<Notification> { new() { Type = route.Type, Path = route.Path, Format = route.Format, Form = route.Form } }
-                    : _receiveQueue.Notifications ?? new List<Notification>();
+                    : _receiveQueue.Notifications;
 
                 // Files and mails carry the fax in the queue's attachment format; print jobs are
                 // made from the fax as received.

@@ -43,9 +43,10 @@ public class FeederTests : IClassFixture<FeederTests.Run>
         await client.SendAsync(Mail("5550801@fax.localhost"));
         await client.DisconnectAsync(true);
 
-        var (processor, jobFile) = await _run.WaitForFaxAsync("5550801");
+        var (processor, jobFile, serviceProperties) = await _run.WaitForFaxAsync("5550801");
         Assert.Equal("Eml", processor);
         Assert.EndsWith(".eml", jobFile);
+        Assert.Contains("ann@example.test", serviceProperties); // the reply goes to the sender
     }
 
     [Fact]
@@ -71,7 +72,7 @@ public class FeederTests : IClassFixture<FeederTests.Run>
             await SendAsync([.. data, 0]);
         }
 
-        var (processor, jobFile) = await _run.WaitForFaxAsync("5550901");
+        var (processor, jobFile, _) = await _run.WaitForFaxAsync("5550901");
         Assert.Equal("Pdf", processor);
         Assert.EndsWith("dfA001testhost.spl", jobFile);
     }
@@ -85,7 +86,7 @@ public class FeederTests : IClassFixture<FeederTests.Run>
             sftp.UploadFile(new MemoryStream(JobIntakeTests.Pdf("{{fax 5551001}} by sftp")), _run.SftpFolder + "/upload.pdf");
         }
 
-        var (processor, jobFile) = await _run.WaitForFaxAsync("5551001");
+        var (processor, jobFile, _) = await _run.WaitForFaxAsync("5551001");
         Assert.Equal("Pdf", processor);
         Assert.EndsWith("upload.pdf", jobFile);
         Assert.Empty(Directory.GetFiles(_run.SftpFolder));
@@ -176,9 +177,9 @@ public class FeederTests : IClassFixture<FeederTests.Run>
         public string ClientKey => Path.Combine(_folder, "client_key");
 
         /// <summary>
-        /// Processor and JobFile of the Outbox row for the number, once there is one.
+        /// Processor, JobFile and ServiceProperties of the Outbox row for the number, once there is one.
         /// </summary>
-        public async Task<(string Processor, string JobFile)> WaitForFaxAsync(string dialNumber)
+        public async Task<(string Processor, string JobFile, string ServiceProperties)> WaitForFaxAsync(string dialNumber)
         {
             // SFTP polls every 15 seconds
             for (var i = 0; i < 120; i++)
@@ -187,11 +188,11 @@ public class FeederTests : IClassFixture<FeederTests.Run>
                 {
                     db.Open();
                     using var command = db.CreateCommand();
-                    command.CommandText = "SELECT Processor, JobFile FROM Outbox WHERE DialNumber = $dialNumber";
+                    command.CommandText = "SELECT Processor, JobFile, ServiceProperties FROM Outbox WHERE DialNumber = $dialNumber";
                     command.Parameters.AddWithValue("$dialNumber", dialNumber);
                     using var reader = command.ExecuteReader();
                     if (reader.Read())
-                        return (reader.GetString(0), reader.GetString(1));
+                        return (reader.GetString(0), reader.GetString(1), reader.IsDBNull(2) ? null : reader.GetString(2));
                 }
                 await Task.Delay(500);
             }

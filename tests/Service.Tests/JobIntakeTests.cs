@@ -70,29 +70,6 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
     }
 
     [Fact]
-    public async Task S7_EmlJob_ReplyAddressInServiceProperties()
-    {
-        _run.Drop("mail.eml", "From: Ann <ann@example.test>\r\nTo: 5550401@fax.localhost\r\nSubject: letter\r\n"
-            + "MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b\"\r\n\r\n--b\r\nContent-Type: text/plain\r\n\r\nhello\r\n"
-            + "--b\r\nContent-Type: application/pdf\r\nContent-Disposition: attachment; filename=\"letter.pdf\"\r\n"
-            + "Content-Transfer-Encoding: base64\r\n\r\n" + Convert.ToBase64String(Pdf("letter")) + "\r\n--b--\r\n");
-
-        var row = Assert.Single(await _run.WaitForOutboxAsync("mail.eml", 1));
-        Assert.Equal(("5550401", "Eml", 1), (row.DialNumber, row.Processor, row.TotalPages));
-        Assert.Contains("ann@example.test", row.ServiceProperties);
-        Assert.Empty(Directory.GetFiles(_run.QueueFolder, "letter*"));
-    }
-
-    [Fact]
-    public async Task S7_PdfJob_NumberInItsText()
-    {
-        _run.Drop("printed.pdf", Encoding.Latin1.GetString(Pdf("{{fax 5550501}} to the desk")));
-
-        var row = Assert.Single(await _run.WaitForOutboxAsync("printed.pdf", 1));
-        Assert.Equal(("5550501", "Pdf", 1), (row.DialNumber, row.Processor, row.TotalPages));
-    }
-
-    [Fact]
     public async Task S7_FilesNoProcessorAcceptsOrThatFail_AreSetAside()
     {
         _run.Drop("notes.txt", "not a job");
@@ -157,7 +134,7 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
         return stream.ToArray();
     }
 
-    public record OutboxRow(string DialNumber, string Processor, string Tag, int TotalPages, string FileName, string ServiceProperties);
+    public record OutboxRow(string DialNumber, string Processor, string Tag, int TotalPages, string FileName);
 
     /// <summary>
     /// The service with its fax service out of reach, and a folder for attachments.
@@ -169,8 +146,7 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
         public Run()
         {
             Directory.CreateDirectory(_documents);
-            Service = new ServiceHost(settings =>
-                settings["Settings"]!["ServiceUrl"] = $"https://127.0.0.1:{ServiceHost.FreePort()}/rest/3.0/api", null);
+            Service = new ServiceHost();
         }
 
         public ServiceHost Service { get; }
@@ -200,13 +176,13 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
                 using var db = new SqliteConnection("Data Source=" + Path.Combine(Service.Folder, "eris.db"));
                 db.Open();
                 using var command = db.CreateCommand();
-                command.CommandText = "SELECT DialNumber, Processor, Tag, TotalPages, FileName, ServiceProperties FROM Outbox WHERE JobFile = $jobFile ORDER BY Id";
+                command.CommandText = "SELECT DialNumber, Processor, Tag, TotalPages, FileName FROM Outbox WHERE JobFile = $jobFile ORDER BY Id";
                 command.Parameters.AddWithValue("$jobFile", Path.Combine("queues", "send", jobFile));
                 using var reader = command.ExecuteReader();
                 rows.Clear();
                 while (reader.Read())
                     rows.Add(new OutboxRow(reader.GetString(0), reader.GetString(1), reader.IsDBNull(2) ? null : reader.GetString(2),
-                        reader.GetInt32(3), reader.GetString(4), reader.IsDBNull(5) ? null : reader.GetString(5)));
+                        reader.GetInt32(3), reader.GetString(4)));
                 return rows.Count == count && !File.Exists(QueueFile(jobFile));
             });
             return rows;
