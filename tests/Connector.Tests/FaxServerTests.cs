@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using BitMiracle.LibTiff.Classic;
+using Module.Tests;
 using WelsaRix.Common;
 using WelsaRix.FaxServer;
 using Xunit;
@@ -108,7 +109,7 @@ namespace Connector.Tests
             string file = Path.Combine(Path.GetTempPath(), "15550100999.tif");
             Tiffs.Write(file, 1, 98);
             File.SetLastWriteTimeUtc(file, DateTime.UtcNow.AddSeconds(-5));
-            File.Move(file, Path.Combine(_started.Service.Inbox("demo"), "15550100999.tif"));
+            File.Move(file, Path.Combine(_started.Service.Inbox, "15550100999.tif"));
 
             Received received;
             Assert.True(_started.Receives.TryTake(out received, TimeSpan.FromSeconds(45)), "no receive event");
