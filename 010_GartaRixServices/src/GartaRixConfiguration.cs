@@ -13,7 +13,7 @@ namespace GartaRix.Services
     ///   &lt;telephony emulation="0" callerid="" /&gt;
     /// &lt;/gartarix&gt;
     /// </code>
-    /// A missing file or element leaves the defaults (empty strings, false, 0).
+    /// A missing file or element leaves the defaults (null strings, false, 0).
     /// </summary>
     public class GartaRixConfiguration
     {

@@ -18,26 +18,26 @@ namespace GartaRix.Data
         {
             internal EFaxOutboxRow(DataRowBuilder builder) : base(builder) { }
 
-            public Guid JobId { get { return (Guid)this["JobId"]; } set { this["JobId"] = value; } }
-            public int Owner { get { return (int)this["Owner"]; } set { this["Owner"] = value; } }
-            public bool InUse { get { return (bool)this["InUse"]; } set { this["InUse"] = value; } }
-            public int ServicedBy { get { return (int)this["ServicedBy"]; } set { this["ServicedBy"] = value; } }
-            public string DialNumber { get { return (string)this["DialNumber"]; } set { this["DialNumber"] = value; } }
+            public Guid JobId { get { return (Guid)this["JobId"]; } }
+            public int Owner { get { return (int)this["Owner"]; } }
+            public bool InUse { get { return (bool)this["InUse"]; } }
+            public int ServicedBy { get { return (int)this["ServicedBy"]; } }
+            public string DialNumber { get { return (string)this["DialNumber"]; } }
             public short DialAttempts { get { return (short)this["DialAttempts"]; } set { this["DialAttempts"] = value; } }
-            public int TotalPages { get { return (int)this["TotalPages"]; } set { this["TotalPages"] = value; } }
-            public int StartPage { get { return (int)this["StartPage"]; } set { this["StartPage"] = value; } }
-            public int ConnectTime { get { return (int)this["ConnectTime"]; } set { this["ConnectTime"] = value; } }
-            public string LocalId { get { return (string)this["LocalId"]; } set { this["LocalId"] = value; } }
-            public string CallerId { get { return (string)this["CallerId"]; } set { this["CallerId"] = value; } }
-            public string Tag { get { return (string)this["Tag"]; } set { this["Tag"] = value; } }
-            public int Features { get { return (int)this["Features"]; } set { this["Features"] = value; } }
+            public int TotalPages { get { return (int)this["TotalPages"]; } }
+            public int StartPage { get { return (int)this["StartPage"]; } }
+            public int ConnectTime { get { return (int)this["ConnectTime"]; } }
+            public string LocalId { get { return (string)this["LocalId"]; } }
+            public string CallerId { get { return (string)this["CallerId"]; } }
+            public string Tag { get { return (string)this["Tag"]; } }
+            public int Features { get { return (int)this["Features"]; } }
             public int? Priority { get { return IsNull("Priority") ? (int?)null : (int)this["Priority"]; } }
             public int? Country { get { return IsNull("Country") ? (int?)null : (int)this["Country"]; } }
             /// <summary>
             /// Hours from UTC of the sender, null when not known.
             /// </summary>
             public int? TimeZone { get { return IsNull("TimeZone") ? (int?)null : (int)this["TimeZone"]; } }
-            public DateTime ScheduledOn { get { return (DateTime)this["ScheduledOn"]; } set { this["ScheduledOn"] = value; } }
+            public DateTime ScheduledOn { get { return (DateTime)this["ScheduledOn"]; } }
             public byte[] FaxImage { get { return (byte[])this["FaxImage"]; } set { this["FaxImage"] = value; } }
 
             public bool IsLocalIdNull() { return IsNull("LocalId"); }

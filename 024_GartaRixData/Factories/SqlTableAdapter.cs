@@ -25,7 +25,6 @@ namespace GartaRix.Data
                 }
                 return _connection;
             }
-            set { _connection = value; }
         }
 
         protected int Execute(string sql, params object[] values)

@@ -26,18 +26,6 @@ namespace GartaRix.Data
             set { _connectionString = value; }
         }
 
-        public int ConnectionRetries
-        {
-            get { return _connectionRetries; }
-            set { _connectionRetries = value; }
-        }
-
-        public int ConnectionDelay
-        {
-            get { return _connectionDelay; }
-            set { _connectionDelay = value; }
-        }
-
         public GraylistFactory()
         {
             _adapter = null;
@@ -53,7 +41,7 @@ namespace GartaRix.Data
             Close();
         }
 
-        public bool Connect()
+        private bool Connect()
         {
             for (int i = 0; i < _connectionRetries; i++)
             {
@@ -83,7 +71,7 @@ namespace GartaRix.Data
             return _adapter != null && _adapter.Connection.State == ConnectionState.Open;
         }
 
-        public void Close()
+        private void Close()
         {
             if (_adapter != null)
             {

@@ -25,18 +25,6 @@ namespace GartaRix.Data
             set { _connectionString = value; }
         }
 
-        public int ConnectionRetries
-        {
-            get { return _connectionRetries; }
-            set { _connectionRetries = value; }
-        }
-
-        public int ConnectionDelay
-        {
-            get { return _connectionDelay; }
-            set { _connectionDelay = value; }
-        }
-
         public InboxFactory()
         {
             _adapter = null;
@@ -52,7 +40,7 @@ namespace GartaRix.Data
             Close();
         }
 
-        public bool Connect()
+        private bool Connect()
         {
             for (int i = 0; i < _connectionRetries; i++)
             {
@@ -82,7 +70,7 @@ namespace GartaRix.Data
             return _adapter != null && _adapter.Connection.State == ConnectionState.Open;
         }
 
-        public void Close()
+        private void Close()
         {
             if (_adapter != null)
             {

@@ -22,16 +22,12 @@ namespace WelsaRix.FaxServer
             _statusCb = new StatusCallback(StatusChanged);
         }
 
-        public int Channel { get { return _channel; } }
-
         public bool Enabled { get { return _info.Enabled != 0; } set { _info.Enabled = value ? 1 : 0; } }
         public bool SendEnabled { get { return _info.SendEnabled != 0; } set { _info.SendEnabled = value ? 1 : 0; } }
         public bool ReceiveEnabled { get { return _info.ReceiveEnabled != 0; } set { _info.ReceiveEnabled = value ? 1 : 0; } }
         public GreetingTypes GreetingType { get { return _info.GreetingType; } set { _info.GreetingType = value; } }
         public FaxReceiveFormats FaxReceiveFormat { get { return _info.FaxReceiveFormat; } set { _info.FaxReceiveFormat = value; } }
         public int DialTimeout { get { return _info.DialTimeout; } set { _info.DialTimeout = value; } }
-        public string LocalId { get { return _info.LocalId; } set { _info.LocalId = value; } }
-        public int ToneDetectDigits { get { return _info.ToneDetectDigits; } set { _info.ToneDetectDigits = value; } }
 
         /// <summary>
         /// Reads the channel's settings from the driver; false when the driver keeps none.
@@ -62,11 +58,6 @@ namespace WelsaRix.FaxServer
                     Tag = status.Tag
                 });
             }
-        }
-
-        public override string ToString()
-        {
-            return "channel " + _channel;
         }
     }
 }

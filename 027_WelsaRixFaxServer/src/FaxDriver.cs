@@ -206,7 +206,6 @@ namespace WelsaRix.FaxServer
             }
             GartaRix.Common.ModuleInfo managed = new GartaRix.Common.ModuleInfo();
             int result = _managedDriver.GetModuleInfo(module, ref managed);
-            info.Module = managed.Module;
             info.Channels = managed.Channels;
             return result;
         }
@@ -221,16 +220,13 @@ namespace WelsaRix.FaxServer
             int result = _managedDriver.GetChannelInfo(channel, ref managed);
             if (result != 0)
             {
-                info.LocalId = managed.LocalId;
-                info.ToneDetectDigits = managed.ToneDetectDigits;
                 info.ReceiveEnabled = managed.ReceiveEnabled;
             }
             return result;
         }
 
         /// <summary>
-        /// Commits a channel's settings; the managed driver takes the local id, the routing digits
-        /// and whether the channel receives.
+        /// Commits a channel's settings; the managed driver takes whether the channel receives.
         /// </summary>
         public int SetChannelInfo(int channel, ChannelInfo info, StatusCallback statusCallback)
         {
@@ -240,17 +236,14 @@ namespace WelsaRix.FaxServer
             }
             GartaRix.Common.ChannelInfo managed = new GartaRix.Common.ChannelInfo
             {
-                LocalId = info.LocalId,
-                ToneDetectDigits = info.ToneDetectDigits,
                 ReceiveEnabled = info.Enabled != 0 ? info.ReceiveEnabled : 0
             };
-            return _managedDriver.SetChannelInfo(channel, managed, statusCallback == null ? null : new GartaRix.Common.StatusCallback(s => statusCallback(new ChannelStatusInfo
+            return _managedDriver.SetChannelInfo(channel, managed, new GartaRix.Common.StatusCallback(s => statusCallback(new ChannelStatusInfo
             {
                 State = (ChannelState)s.State,
                 CurrentPage = s.CurrentPage,
                 ConnectTime = s.ConnectTime,
                 ConnectSpeed = s.ConnectSpeed,
-                Encoding = s.Encoding,
                 RemoteId = s.RemoteId,
                 Tag = s.Tag == null ? null : s.Tag.ToString()
             })));

@@ -23,8 +23,6 @@ namespace WelsaRix.FaxServer
             }
         }
 
-        public int Module { get { return _module; } }
-
         /// <summary>
         /// Channels the driver reports for this module.
         /// </summary>

@@ -15,7 +15,6 @@ namespace Aspose.Pdf.Facades
 
         public PdfConverter()
         {
-            Resolution = new Resolution(204, 196);
             RenderingOptions = new RenderingOptions();
         }
 

@@ -58,14 +58,11 @@ namespace WelsaRix.Common
         public GreetingTypes GreetingType;
         public FaxReceiveFormats FaxReceiveFormat;
         public int DialTimeout;
-        public int ToneDetectDigits;
-        public string LocalId;
     }
 
     [StructLayout(LayoutKind.Sequential)]
     public struct ModuleInfo
     {
-        public int Module;
         public int Channels;
     }
 
@@ -79,7 +76,6 @@ namespace WelsaRix.Common
         public int CurrentPage;
         public int ConnectTime;
         public int ConnectSpeed;
-        public int Encoding;
         public string RemoteId;
         public string Tag;
     }
