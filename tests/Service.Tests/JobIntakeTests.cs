@@ -110,7 +110,10 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
         return Encoding.Latin1.GetBytes(pdf.ToString());
     }
 
-    private static byte[] MakeTiff(int pages)
+    /// <summary>
+    /// Fax pages: 1728 pixels wide, 204 x 196 dpi, CCITT G4.
+    /// </summary>
+    internal static byte[] MakeTiff(int pages)
     {
         var stream = new MemoryStream();
         using (var tiff = Tiff.ClientOpen("fax", "w", stream, new TiffStream()))
@@ -123,6 +126,9 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
                 tiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);
                 tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISWHITE);
                 tiff.SetField(TiffTag.COMPRESSION, Compression.CCITTFAX4);
+                tiff.SetField(TiffTag.XRESOLUTION, 204.0);
+                tiff.SetField(TiffTag.YRESOLUTION, 196.0);
+                tiff.SetField(TiffTag.RESOLUTIONUNIT, ResUnit.INCH);
                 tiff.SetField(TiffTag.ROWSPERSTRIP, 100);
                 tiff.SetField(TiffTag.SUBFILETYPE, FileType.PAGE);
                 tiff.SetField(TiffTag.PAGENUMBER, page, pages);

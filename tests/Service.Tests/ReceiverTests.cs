@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
-using BitMiracle.LibTiff.Classic;
 using FaxService;
 using GartaRix.Client;
 using Microsoft.Data.Sqlite;
@@ -169,7 +168,7 @@ public class ReceiverTests : IClassFixture<ReceiverTests.Run>
             if (calledNumber != null)
                 folder = Path.Combine(folder, calledNumber);
             Directory.CreateDirectory(folder);
-            File.WriteAllBytes(Path.Combine(folder, "5550199.tif"), MakeFaxTiff());
+            File.WriteAllBytes(Path.Combine(folder, "5550199.tif"), JobIntakeTests.MakeTiff(1));
         }
 
         /// <summary>
@@ -208,35 +207,6 @@ public class ReceiverTests : IClassFixture<ReceiverTests.Run>
             for (int i = 0; i < 300 && !condition(); i++)
                 await Task.Delay(200);
             Assert.True(condition());
-        }
-
-        /// <summary>
-        /// A one-page fax: 1728 pixels wide, 204 x 196 dpi, CCITT G4.
-        /// </summary>
-        private static byte[] MakeFaxTiff()
-        {
-            var stream = new MemoryStream();
-            using (var tiff = Tiff.ClientOpen("fax", "w", stream, new TiffStream()))
-            {
-                tiff.SetField(TiffTag.IMAGEWIDTH, 1728);
-                tiff.SetField(TiffTag.IMAGELENGTH, 200);
-                tiff.SetField(TiffTag.BITSPERSAMPLE, 1);
-                tiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);
-                tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISWHITE);
-                tiff.SetField(TiffTag.COMPRESSION, Compression.CCITTFAX4);
-                tiff.SetField(TiffTag.XRESOLUTION, 204.0);
-                tiff.SetField(TiffTag.YRESOLUTION, 196.0);
-                tiff.SetField(TiffTag.RESOLUTIONUNIT, ResUnit.INCH);
-                tiff.SetField(TiffTag.ROWSPERSTRIP, 200);
-                var row = new byte[1728 / 8];
-                for (int y = 0; y < 200; y++)
-                {
-                    row[y / 8 % row.Length] = 0xFF;
-                    tiff.WriteScanline(row, y);
-                }
-                tiff.WriteDirectory();
-            }
-            return stream.ToArray();
         }
 
         public async Task DisposeAsync()
