@@ -58,7 +58,12 @@ public class LdapSearcher
                 _settings.Ldap.User + "@" + _settings.Ldap.Domain,
                 _protector.TryUnprotect(_settings.Ldap.Password));
                 
-            var identifier = new LdapDirectoryIdentifier(_settings.Ldap.ServerUrl);
+            // The identifier takes a host or host:port, so a URL (ldap://host:port) gives its host
+            // and port.
+            var server = Uri.TryCreate(_settings.Ldap.ServerUrl, UriKind.Absolute, out var url) && url.Host.Length > 0
+                ? url.Host + (url.Port > 0 ? ":" + url.Port : "")
+                : _settings.Ldap.ServerUrl;
+            var identifier = new LdapDirectoryIdentifier(server);
             conn = new LdapConnection(identifier, credential);
 
             // The SSL option is set only on Windows, and any failure setting it is ignored, so the
@@ -70,6 +75,12 @@ public class LdapSearcher
                     conn.SessionOptions.SecureSocketLayer = _settings.Ldap.UseSSL;
                 }
                 catch { }
+            }
+            else
+            {
+                // Off Windows only a simple bind takes explicit credentials.
+                conn.AuthType = AuthType.Basic;
+                conn.SessionOptions.ProtocolVersion = 3;
             }
 
             conn.Bind();
