@@ -190,9 +190,11 @@ namespace GartaRix.Integration.Service
                             delivered &= await PrintAsync(receive.JobId, image, n);
                             break;
                         case NotificationType.Exec:
+                            outputFile ??= SaveFile(receive, _receiveQueue.Path, n.Pattern);
                             if (outputFile == null)
                             {
                                 _logger.LogWarning("cannot invoke exec without receive file");
+                                delivered = false;
                                 break;
                             }
                             await new ProcessLauncher(_logger).StartAsync(n.Path, outputFile);

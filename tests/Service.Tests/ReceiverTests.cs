@@ -36,6 +36,7 @@ public class ReceiverTests : IClassFixture<ReceiverTests.Run>
         _run.Drop("+1 (555) 010-1001");
         _run.Drop("+15550101002");
         _run.Drop("+15550101003");
+        _run.Drop("+15550101006");
         _run.Drop(null);
 
         // folder route: the fax as PDF (the queue's attachment format) with its XML data file
@@ -61,6 +62,11 @@ public class ReceiverTests : IClassFixture<ReceiverTests.Run>
         var job = Assert.Single(printer.Jobs);
         Assert.Contains($"N{printFax}.pdf\n", job.Control);
         Assert.StartsWith("%PDF", Encoding.ASCII.GetString(job.Data, 0, 4));
+
+        // exec route: the fax written to the Receive queue's folder, the program run on its data file
+        var execFax = await _run.WaitForInboxAsync("+15550101006");
+        await Run.WaitUntil(() => File.Exists(Path.Combine(_run.ExecFolder, execFax + ".xml")));
+        Assert.True(File.Exists(Path.Combine(_run.Service.Folder, "queues", "receive", execFax + ".pdf")));
 
         // no route for the account's own number: the Receive queue's folder
         var queueFax = await _run.WaitForInboxAsync("+15550100100");
@@ -95,8 +101,9 @@ public class ReceiverTests : IClassFixture<ReceiverTests.Run>
     }
 
     /// <summary>
-    /// The stand-in, the SMTP sink and the service with four routes: 1001 to a folder, 1002 by
-    /// email, 1003 and 1005 to LPD printers (1005's is down until a test starts it), 1004 disabled.
+    /// The stand-in, the SMTP sink and the service with its routes: 1001 to a folder, 1002 by
+    /// email, 1003 and 1005 to LPD printers (1005's is down until a test starts it), 1004 disabled,
+    /// 1006 a program that copies the file it is given.
     /// </summary>
     public sealed class Run : IAsyncLifetime
     {
@@ -112,6 +119,7 @@ public class ReceiverTests : IClassFixture<ReceiverTests.Run>
         public int DownPrinterPort { get; } = ServiceHost.FreePort();
         public string RoutedFolder => Path.Combine(_folder, "routed");
         public string DisabledFolder => Path.Combine(_folder, "disabled");
+        public string ExecFolder => Path.Combine(_folder, "exec");
 
         public async Task InitializeAsync()
         {
@@ -146,6 +154,8 @@ public class ReceiverTests : IClassFixture<ReceiverTests.Run>
             await AddRouteAsync(client, "1003", "2", "127.0.0.1:" + PrinterPort, true);
             await AddRouteAsync(client, "1004", "0", DisabledFolder, false);
             await AddRouteAsync(client, "1005", "2", "127.0.0.1:" + DownPrinterPort, true);
+            Directory.CreateDirectory(ExecFolder);
+            await AddRouteAsync(client, "1006", "3", "cp %1 " + ExecFolder, true);
             // received faxes reach the receiver through the scheduler's push channel
             await WaitUntil(() => _faxService.PushListenerCount > 0);
         }
