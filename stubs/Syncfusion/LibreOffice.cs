@@ -9,12 +9,13 @@ namespace Syncfusion
 {
     internal static class LibreOffice
     {
-        /// <summary>The stream from its position to its end.</summary>
+        /// <summary>The stream from its position to its end; an empty stream holds no document and is refused.</summary>
         public static byte[] ReadAll(Stream stream)
         {
             using (var copy = new MemoryStream())
             {
                 stream.CopyTo(copy);
+                if (copy.Length == 0) throw new InvalidDataException("The stream holds no document.");
                 return copy.ToArray();
             }
         }

@@ -78,11 +78,12 @@ public class OfficeTests
     }
 
     [Fact]
-    public void CoverPageFromAWorkbookIsRefused()
+    public void CoverPageFromAWorkbookOrAnEmptyFileIsRefused()
     {
         using var output = new MemoryStream();
 
         Assert.False(Get<IWordCoverPageCreator>().Create(new MemoryStream(Xlsx("Not a letter", 1)), output, new CoverPageModel()));
+        Assert.False(Get<IWordCoverPageCreator>().Create(new MemoryStream(), output, new CoverPageModel()));
         Assert.Equal(0, output.Length);
     }
 
