@@ -311,6 +311,11 @@ public class FaxServiceHost : IAsyncDisposable
     {
         if (image == null)
             return 0;
+        if (image.Length > 4 && Encoding.ASCII.GetString(image, 0, 5) == "%PDF-")
+        {
+            using var pdf = UglyToad.PdfPig.PdfDocument.Open(image);
+            return pdf.NumberOfPages;
+        }
         using var tiff = Tiff.ClientOpen("image", "r", new MemoryStream(image), new TiffStream());
         return tiff?.NumberOfDirectories() ?? 0;
     }
