@@ -81,7 +81,7 @@ namespace GartaRix.IM
             if (string.IsNullOrEmpty(formatters) || formatters == "*")
             {
                 // add all
-                formatters = "fcl, xml, nextgen, gfi, nxm, eml";
+                formatters = "fcl, xml, nextgen, gfi, nxm, eml, ctl";
             }
             foreach (string s in formatters.Split(','))
             {
@@ -104,6 +104,9 @@ namespace GartaRix.IM
                         break;
                     case "eml":
                         _formatters.Add(new EmlJobFormatter());
+                        break;
+                    case "ctl":
+                        _formatters.Add(new CtrlJobFormatter());
                         break;
                 }
             }
