@@ -446,6 +446,8 @@ namespace GartaRix.IM.Formatters
 
     public JobInfo ParseJobFile(string JobFile)
     {
+      var job = new JobInfo();
+
       try
       {
         var eml = new MsgReader.Mime.Message(File.ReadAllBytes(JobFile));
@@ -454,15 +456,20 @@ namespace GartaRix.IM.Formatters
           foreach (var address in eml.Headers.To)
           {
             _log.Info("to: " + address.Address);
+            job.Recipients.Add(new Recipient { DialNumber = address.Address.Split('@')[0] });
           }
         }
         _log.Info("subject: " + eml.Headers.Subject);
+        job.Tag = eml.Headers.MessageId;
 
         if (eml.Attachments != null)
         {
           foreach (var attachment in eml.Attachments)
           {
             _log.Info("content-type: " + attachment.ContentType);
+            var fileName = Path.Combine(Path.GetDirectoryName(JobFile), Path.GetFileName(attachment.FileName));
+            attachment.Save(new FileInfo(fileName));
+            job.Attachments.Add(new Attachment { FileName = fileName, DeleteWhenDone = true });
           }
         }
 
@@ -476,6 +483,7 @@ namespace GartaRix.IM.Formatters
           _log.Info("html body: true");
         }
 
+        if (job.Recipients.Count > 0 && job.Attachments.Count > 0) return job;
       }
       catch (Exception ex)
       {
