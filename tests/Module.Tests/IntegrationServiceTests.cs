@@ -58,7 +58,11 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
     {
         string pdf = Pdf("letter.pdf", "A letter");
         string tiff = Tiff("page.tif", "A fax page");
-        SetLocalRender(true);
+        Settings["LocalRender"] = true;
+        // the formatters that the shipped IM.exe.config names
+        var config = new XmlDocument();
+        config.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IM.exe.config"));
+        Settings["Formatters"] = config.SelectSingleNode("//setting[@name='Formatters']/value").InnerText;
         StartService(FaxServiceProcess.ApiKey);
 
         File.WriteAllText(Path.Combine(Send, "xml-job.xml"),
@@ -80,7 +84,18 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
         // both of the account's 2 channels were busy until now; the next file starts a scan
         File.WriteAllText(Path.Combine(Send, "fcl-job.fcl"),
             $"{{{{begin}}}}\r\n{{{{fax 5550100202}}}}\r\n{{{{attach \"{tiff}\"}}}}\r\n{{{{end}}}}\r\n");
+        File.Copy(tiff, Path.Combine(Send, "ctl.tif"));
+        File.WriteAllText(Path.Combine(Send, "ctl-job.ctl"), "recipientAddress: 5550100204\r\nfilename: ctl.tif\r\ntrackingKey: ctl-tag\r\n");
         Assert.NotNull(_faxService.WaitForLine(l => l.Contains("to 5550100202 accepted"), TimeSpan.FromSeconds(10)));
+        Assert.NotNull(_faxService.WaitForLine(l => l.Contains("to 5550100204 accepted"), TimeSpan.FromSeconds(10)));
+
+        // once those 2 are done, a mail with the TIFF attached, written beside it and sent
+        Assert.True(Eventually(() => _log.GetEvents().Count(e => e.RenderedMessage.Contains("result: Success")) == 4, 30));
+        File.WriteAllText(Path.Combine(Send, "eml-job.eml"), "x-sender: a@example.com\r\nx-receiver: 5550100205@example.com\r\n" +
+            "From: a@example.com\r\nTo: 5550100205@example.com\r\nSubject: fax\r\nMessage-ID: <eml-tag@example.com>\r\n" +
+            "Content-Type: multipart/mixed; boundary=b\r\n\r\n--b\r\nContent-Type: image/tiff\r\nContent-Disposition: attachment; filename=eml.tif\r\n" +
+            "Content-Transfer-Encoding: base64\r\n\r\n" + Convert.ToBase64String(File.ReadAllBytes(tiff)) + "\r\n--b--\r\n");
+        Assert.NotNull(_faxService.WaitForLine(l => l.Contains("to 5550100205 accepted"), TimeSpan.FromSeconds(10)));
         Assert.True(Eventually(() => Directory.GetFiles(Send).Length == 0));
     }
 
@@ -163,7 +178,7 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
     public void Dispose()
     {
         StopService();
-        SetLocalRender(false);
+        Settings.Reload();
         log4net.LogManager.GetRepository(typeof(IntegrationService).Assembly).ResetConfiguration();
         Directory.Delete(_folder, true);
     }
@@ -208,12 +223,9 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
         _service = null;
     }
 
-    private static void SetLocalRender(bool value)
-    {
-        var settings = (System.Configuration.ApplicationSettingsBase)typeof(IntegrationService).Assembly.GetType("GartaRix.IM.Properties.Settings")
+    private static System.Configuration.ApplicationSettingsBase Settings =>
+        (System.Configuration.ApplicationSettingsBase)typeof(IntegrationService).Assembly.GetType("GartaRix.IM.Properties.Settings")
             .GetProperty("Default").GetValue(null);
-        settings["LocalRender"] = value;
-    }
 
     private bool Logged(string message)
     {
