@@ -162,13 +162,24 @@ public sealed class ServiceHost : IDisposable
         }
     }
 
+    private static readonly HashSet<int> GivenPorts = new();
+
+    /// <summary>
+    /// A port free now and not given before: the system may hand out a released port again before
+    /// its first taker binds it.
+    /// </summary>
     internal static int FreePort()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
+        while (true)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            lock (GivenPorts)
+                if (GivenPorts.Add(port))
+                    return port;
+        }
     }
 
     private static void CopyFolder(string source, string target)
