@@ -1,8 +1,4 @@
 using System;
-using System.Data;
-using System.Threading;
-
-using log4net;
 
 namespace GartaRix.Data
 {
@@ -10,82 +6,14 @@ namespace GartaRix.Data
     /// The row of one connector: what it reports of itself (version, state, start time, active
     /// ports, counters) and the control commands and queues it is given.
     /// </summary>
-    public class ConnectorFactory : IDisposable
+    public class ConnectorFactory : TableAdapterFactory<EFaxDataSetTableAdapters.EFaxConnectorsTableAdapter>
     {
-        private static readonly ILog _log = LogManager.GetLogger(typeof(ConnectorFactory));
-
-        private EFaxDataSetTableAdapters.EFaxConnectorsTableAdapter _adapter;
-
         private int _connectorId;
-        private string _connectionString;
-        private int _connectionRetries;
-        private int _connectionDelay;
-
-        public string ConnectionString
-        {
-            get { return _connectionString; }
-            set { _connectionString = value; }
-        }
 
         public ConnectorFactory(int connectorId)
+            : base("Connector")
         {
-            _adapter = null;
             _connectorId = connectorId;
-
-            _connectionRetries = 5;
-            _connectionDelay = 10;
-
-            _connectionString = Properties.Settings.Default.GartaRixConnectionString;
-        }
-
-        public void Dispose()
-        {
-            Close();
-        }
-
-        private bool Connect()
-        {
-            for (int i = 0; i < _connectionRetries; i++)
-            {
-                try
-                {
-                    if (_adapter == null)
-                    {
-                        _adapter = new EFaxDataSetTableAdapters.EFaxConnectorsTableAdapter();
-                        _adapter.Connection.ConnectionString = _connectionString;
-                        _adapter.Connection.Open();
-                    }
-                    else if (_adapter.Connection.State != ConnectionState.Open)
-                    {
-                        _adapter.Connection.Open();
-                    }
-                    break;
-                }
-                catch (Exception e)
-                {
-                    _log.Error(string.Format("Connector connection attempt {0} failed: {1}", i + 1, e.Message));
-
-                    Close();
-                    Thread.Sleep(_connectionDelay * 1000);
-                }
-            }
-
-            return _adapter != null && _adapter.Connection.State == ConnectionState.Open;
-        }
-
-        private void Close()
-        {
-            if (_adapter != null)
-            {
-                try
-                {
-                    _adapter.Connection.Dispose();
-                    _adapter.Dispose();
-                }
-                catch
-                { }
-                _adapter = null;
-            }
         }
 
         /// <summary>
