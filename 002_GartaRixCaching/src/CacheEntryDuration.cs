@@ -52,7 +52,7 @@ namespace GartaRix.Caching
         {
             return new DistributedCacheEntryOptions()
             {
-                AbsoluteExpirationRelativeToNow = TimeSpan.FromMilliseconds(_durationMs),
+                AbsoluteExpirationRelativeToNow = ToRelativeSpan(),
             };
         }
 
@@ -60,8 +60,14 @@ namespace GartaRix.Caching
         {
             return new MemoryCacheEntryOptions()
             {
-                AbsoluteExpirationRelativeToNow = TimeSpan.FromMilliseconds(_durationMs),
+                AbsoluteExpirationRelativeToNow = ToRelativeSpan(),
             };
+        }
+
+        private TimeSpan ToRelativeSpan()
+        {
+            var span = TimeSpan.FromMilliseconds(_durationMs);
+            return span > TimeSpan.Zero ? span : TimeSpan.FromTicks(1);
         }
     }
 }
