@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -14,7 +15,7 @@ namespace GartaRix.Caching
         public static async ValueTask<T> GetOrAddAsync<T>(this IMemoryObjectCache cache, string cacheKey, CacheEntryDuration duration, Func<ValueTask<T>> instanceFactory, Func<T, ValueTask> onAddedToCache = null)
         {
             var instance = cache.Get<T>(cacheKey);
-            if (!Equals(instance, null))
+            if (!EqualityComparer<T>.Default.Equals(instance, default))
             {
                 return instance;
             }
@@ -24,7 +25,7 @@ namespace GartaRix.Caching
                 // Second check under the lock keeps concurrent misses for one key from each
                 // calling the factory.
                 instance = cache.Get<T>(cacheKey);
-                if (!Equals(instance, null))
+                if (!EqualityComparer<T>.Default.Equals(instance, default))
                 {
                     return instance;
                 }
