@@ -29,8 +29,8 @@ namespace GartaRix.Enrollment
 
             if (IsValid(code))
             {
-                // Hyphens are only separators and are dropped before derivation.
-                Code = code.ToUpper().Replace("-", "");
+                // Separators are dropped before derivation.
+                Code = new string(code.ToUpperInvariant().Where(ch => EnrollmentDigits.IndexOf(ch) >= 0).ToArray());
                 byte[] salt = Encoding.UTF8.GetBytes(Code);
                 // The first three characters read as a base-35 number, 0 to 42874; for "123…" it
                 // is (1*35+2)*35+3 = 1298.
@@ -81,7 +81,8 @@ namespace GartaRix.Enrollment
         }
 
         /// <summary>
-        /// Counts letters and digits other than 'O' and ignores separators; exactly ten are needed.
+        /// Counts the code's letters and digits and ignores separators; exactly ten are needed, and
+        /// any other letter or digit (such as 'O') fails the code.
         /// </summary>
         public static bool IsValid(string code)
         {
@@ -91,9 +92,13 @@ namespace GartaRix.Enrollment
 
                 foreach (char c in code)
                 {
-                    if (char.IsLetterOrDigit(c) && c != 'O')
+                    if (EnrollmentDigits.IndexOf(char.ToUpperInvariant(c)) >= 0)
                     {
                         count += 1;
+                    }
+                    else if (char.IsLetterOrDigit(c))
+                    {
+                        return false;
                     }
                 }
 
