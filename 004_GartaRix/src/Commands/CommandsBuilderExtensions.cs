@@ -25,12 +25,12 @@ namespace GartaRix.Commands
         public static CommandsBuilder DiscoverHandlersFromAssembly(this CommandsBuilder commandsBuilder, Assembly assembly)
         {
             var discoveredComponents = from type in assembly.GetTypes()
-                                       let commandHandlerInterface = type.GetInterface("ICommandHandler`1")
-                                       let commandHandlerInterfaceWithResult = commandHandlerInterface == null ? type.GetInterface("ICommandHandler`2") : null
-                                       where commandHandlerInterface != null || commandHandlerInterfaceWithResult != null
+                                       where !type.IsAbstract && !type.ContainsGenericParameters
+                                       from handlerInterface in type.GetInterfaces()
+                                       where handlerInterface.Name == "ICommandHandler`1" || handlerInterface.Name == "ICommandHandler`2"
                                        select new
                                        {
-                                           serviceType = commandHandlerInterface ?? commandHandlerInterfaceWithResult,
+                                           serviceType = handlerInterface,
                                            serviceImpl = type
                                        };
 
