@@ -39,9 +39,9 @@ namespace GartaRix.Commands
                 }
                 else if (newTask.IsFaulted)
                 {
-                    // Wraps the AggregateException, so awaiting callers see the aggregate rather
-                    // than the inner exception.
-                    tcs.TrySetException(newTask.Exception);
+                    // Passes the inner exceptions, so awaiting callers see the inner exception rather
+                    // than the aggregate.
+                    tcs.TrySetException(newTask.Exception.InnerExceptions);
                 }
                 else
                 {
@@ -70,7 +70,7 @@ namespace GartaRix.Commands
                 }
                 else if (newTask.IsFaulted)
                 {
-                    tcs.TrySetException(newTask.Exception);
+                    tcs.TrySetException(newTask.Exception.InnerExceptions);
                 }
                 else
                 {
