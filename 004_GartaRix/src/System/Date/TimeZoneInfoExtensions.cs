@@ -61,13 +61,12 @@ namespace System.Date
         }
 
         /// <summary>
-        /// Gets the current time in the time zone as <see cref="DateTimeOffset"/> with the zone's base UTC offset.
+        /// Gets the current time in the time zone as <see cref="DateTimeOffset"/> with the zone's UTC offset in effect now.
         /// </summary>
         public static DateTimeOffset GetTimeFromUtc(this TimeZoneInfo timeZoneInfo)
         {
-            // The result always carries BaseUtcOffset, even while daylight saving time is in
-            // effect.
-            return new DateTimeOffset(TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, timeZoneInfo), timeZoneInfo.BaseUtcOffset);
+            // The result carries the offset in effect now, including daylight saving time.
+            return TimeZoneInfo.ConvertTime(DateTimeOffset.UtcNow, timeZoneInfo);
         }
     }
 }
