@@ -215,8 +215,8 @@ namespace GartaRix.Data.SqlGeneration
             // The table name and the column names are inserted as given here, not passed through
             // Sanitize.
             builder.Append("CREATE TABLE IF NOT EXISTS " + tableName + " (");
-            // AUTO_INCREMENT is added only when exactly one column is a key. Each key column still
-            // gets its own PRIMARY KEY clause.
+            // AUTO_INCREMENT is added only when exactly one column is a key. Several key columns
+            // share one table-level PRIMARY KEY clause.
             var isMultiKeyTable = (columns.Count(c => c.isKey) > 1);
 
             var columnStrings = new List<string>();
@@ -237,7 +237,7 @@ namespace GartaRix.Data.SqlGeneration
                         columnStringParts.Add("NOT NULL");
                 }
 
-                if (col.isKey)
+                if (col.isKey && !isMultiKeyTable)
                 {
                     // Only INT and INT UNSIGNED keys receive AUTO_INCREMENT. A key with a native
                     // type of any other spelling does not.
@@ -261,6 +261,11 @@ namespace GartaRix.Data.SqlGeneration
                 columnStrings.Add(
                     string.Join(" ", columnStringParts)
                     );
+            }
+
+            if (isMultiKeyTable)
+            {
+                columnStrings.Add("PRIMARY KEY(" + string.Join(", ", columns.Where(c => c.isKey).Select(c => c.name)) + ")");
             }
 
             foreach (var foreignKey in foreignKeys)
@@ -336,7 +341,7 @@ namespace GartaRix.Data.SqlGeneration
             else if (dataType == typeof(Guid))
                 dataTypeStr = (GetDataTypeWithLength("CHAR", length: 36));
             else if (dataType.IsEnum)
-                dataTypeStr = ("ENUM");
+                dataTypeStr = GetColumnDataType((column.name, Enum.GetUnderlyingType(dataType), column.isKey, column.isKeyAutoIncrement, null, column.length, column.isNullable));
             else if (dataType == typeof(bool))
                 dataTypeStr = ("BOOLEAN");
             else if (dataType == typeof(byte[]))
@@ -350,11 +355,11 @@ namespace GartaRix.Data.SqlGeneration
         public override string GetTableExistsStatement(string tableName, string? databaseName = null)
         {
             // The names are inserted as quoted literals after single quotes and backslashes are
-            // doubled. A null databaseName yields the literal ''.
+            // doubled. A null databaseName selects the current database.
             return "SELECT EXISTS " +
                 $"(SELECT 1 " +
                 $"FROM information_schema.tables " +
-                $"WHERE table_schema = '{EscapeLiteral(databaseName)}' " +
+                $"WHERE table_schema = {SchemaLiteral(databaseName)} " +
                 $"AND table_name = '{EscapeLiteral(tableName)}' " +
                 $"LIMIT 1);";
         }
@@ -363,7 +368,7 @@ namespace GartaRix.Data.SqlGeneration
         {
             return "SELECT column_name " +
                 $"FROM information_schema.columns " +
-                $"WHERE table_schema = '{EscapeLiteral(databaseName)}' " +
+                $"WHERE table_schema = {SchemaLiteral(databaseName)} " +
                 $"AND table_name = '{EscapeLiteral(tableName)}';";
         }
 
@@ -471,6 +476,9 @@ namespace GartaRix.Data.SqlGeneration
 
         private static string? EscapeLiteral(string? value) =>
             value?.Replace("\\", "\\\\").Replace("'", "''");
+
+        private static string SchemaLiteral(string? databaseName) =>
+            databaseName == null ? "DATABASE()" : "'" + EscapeLiteral(databaseName) + "'";
 
         /// <summary>
         /// This wraps one item as a sequence without allocating a collection.
