@@ -263,6 +263,11 @@ namespace GartaRix.Data.SqlGeneration
             return value?.Replace("'", "''");
         }
 
+        private static string SchemaCondition(string databaseName)
+        {
+            return string.IsNullOrEmpty(databaseName) ? "current_schema()" : $"'{EscapeLiteral(databaseName)}'";
+        }
+
         #endregion
 
         #region Create Table Query
@@ -276,8 +281,8 @@ namespace GartaRix.Data.SqlGeneration
             IEnumerable<(string ReferenceTableName, string Column, string ReferenceColumn)> foreignKeys = foreignKeyList;
             StringBuilder builder = _builderCreator();
             builder.Append("CREATE TABLE IF NOT EXISTS " + tableName + " (");
-            // When more than one column is a key, no column gets PRIMARY KEY from this method.
-            // Each integer key still gets its sequence default.
+            // When more than one column is a key, no column gets its own PRIMARY KEY; one composite
+            // PRIMARY KEY is added instead. Each integer key still gets its sequence default.
             bool multiKey = columns
                 .Count(c => c.IsKey) > 1;
 
@@ -302,7 +307,7 @@ namespace GartaRix.Data.SqlGeneration
                     // runs.
                     if (columnDataType == "integer")
                     {
-                        if (!column.IsKeyAutoincrement || multiKey)
+                        if (multiKey)
                         {
                             columnDetails.Add($"NOT NULL DEFAULT nextval('{tableName}_{column.Name}_seq')");
                         }
@@ -314,13 +319,18 @@ namespace GartaRix.Data.SqlGeneration
                         // The column has to exist before the sequence can be tied to it.
                         sequenceStrings.Add($"ALTER SEQUENCE {tableName}_{column.Name}_seq OWNED BY {tableName}.{column.Name};");
                     }
-                    else
+                    else if (!multiKey)
                     {
                         columnDetails.Add("PRIMARY KEY");
                     }
                 }
 
                 columnStrings.Add(string.Join(" ", columnDetails));
+            }
+
+            if (multiKey)
+            {
+                columnStrings.Add($"PRIMARY KEY({string.Join(", ", columns.Where(c => c.IsKey).Select(c => c.Name))})");
             }
 
             foreach (var key in foreignKeys)
@@ -349,13 +359,12 @@ namespace GartaRix.Data.SqlGeneration
 
         public override string GetTableExistsStatement(string tableName, string databaseName = null)
         {
-            // With no databaseName, EscapeLiteral returns null and the schema filter becomes
-            // table_schema = ''.
-            return $"SELECT EXISTS (SELECT 1 FROM information_schema.tables WHERE table_schema = '{EscapeLiteral(databaseName)}' AND table_name = '{EscapeLiteral(tableName)}' LIMIT 1);";
+            // With no databaseName, the schema filter uses the session's current schema.
+            return $"SELECT EXISTS (SELECT 1 FROM information_schema.tables WHERE table_schema = {SchemaCondition(databaseName)} AND table_name = '{EscapeLiteral(tableName)}' LIMIT 1);";
         }
         public override string GetTableColumnsStatement(string tableName, string databaseName = null)
         {
-            return $"SELECT column_name FROM information_schema.columns WHERE table_schema = '{EscapeLiteral(databaseName)}' AND table_name = '{EscapeLiteral(tableName)}';";
+            return $"SELECT column_name FROM information_schema.columns WHERE table_schema = {SchemaCondition(databaseName)} AND table_name = '{EscapeLiteral(tableName)}';";
         }
 
         #endregion
@@ -546,8 +555,8 @@ namespace GartaRix.Data.SqlGeneration
             }
             else if (colType.IsEnum)
             {
-                // Enum CLR types are written as the literal type name "enum".
-                type = "enum";
+                // Enum CLR types are stored as their integer values.
+                type = "integer";
             }
             else if (colType == typeof(bool))
             {
