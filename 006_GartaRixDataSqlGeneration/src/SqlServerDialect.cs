@@ -73,7 +73,7 @@ namespace GartaRix.Data.SqlGeneration
             // In legacy paging the whole select is wrapped in a derived table. That way RowNum can
             // be filtered in an outer WHERE, since ROW_NUMBER cannot be referenced in the WHERE of
             // the query that defines it.
-            if (!isCount && skip.HasValue && _useLegacyPagination)
+            if (!isCount && (skip.HasValue || !string.IsNullOrWhiteSpace(skipParameterName)) && _useLegacyPagination)
                 statement.Append("SELECT * FROM (");
 
             statement.Append("SELECT ");
@@ -99,16 +99,15 @@ namespace GartaRix.Data.SqlGeneration
                     string orderString = "";
                     if (orderByCount > 0)
                     {
-                        orderString = string.Join(",", orderBy.Select(x => Sanitize(x)));
+                        orderString = string.Join(", ", orderBy);
                     }
                     else
                     {
                         // With no ORDER BY, the key column is qualified whenever joins exist, so
                         // that ROW_NUMBER is not ambiguous between tables. The alias is preferred
                         // over the table name because SQL Server rejects the base name once a
-                        // table is aliased. This line calls joins.Any(), so joins must not be null
-                        // here.
-                        orderString = joins.Any() ? (!string.IsNullOrWhiteSpace(fromTableAlias) ? fromTableAlias : Sanitize(tableName)) + "." + Sanitize(keyColumn) : Sanitize(keyColumn);
+                        // table is aliased. A null joins is treated as no joins.
+                        orderString = joins is not null && joins.Any() ? (!string.IsNullOrWhiteSpace(fromTableAlias) ? fromTableAlias : Sanitize(tableName)) + "." + Sanitize(keyColumn) : Sanitize(keyColumn);
                     }
                     statement.AppendFormat("ROW_NUMBER() OVER (ORDER BY {0}) AS RowNum, ", orderString);
                 }
@@ -188,7 +187,7 @@ namespace GartaRix.Data.SqlGeneration
                         if (orderByCount == 0)
                         {
                             if (keyColumn is not null)
-                                orderString = joins.Any() ? (!string.IsNullOrWhiteSpace(fromTableAlias) ? fromTableAlias : Sanitize(tableName)) + "." + Sanitize(keyColumn) : Sanitize(keyColumn);
+                                orderString = joins is not null && joins.Any() ? (!string.IsNullOrWhiteSpace(fromTableAlias) ? fromTableAlias : Sanitize(tableName)) + "." + Sanitize(keyColumn) : Sanitize(keyColumn);
                             else
                                 orderString = "(SELECT(0))";
 
@@ -369,9 +368,9 @@ namespace GartaRix.Data.SqlGeneration
 
             foreach (var key in foreignKeys)
             {
-                // The constraint name and local column come from key.Item2 unbracketed, while the
-                // referenced table and column are sanitized.
-                columnDataList.Add("CONSTRAINT FK_" + key.Item2 + " FOREIGN KEY (" + key.Item2 + ") REFERENCES " + Sanitize(key.Item1) + "(" + Sanitize(key.Item3) + ")");
+                // The constraint name combines the table name and key.Item2, and the local column
+                // comes from key.Item2 unbracketed, while the referenced table and column are sanitized.
+                columnDataList.Add("CONSTRAINT " + Sanitize("FK_" + tableName + "_" + key.Item2) + " FOREIGN KEY (" + key.Item2 + ") REFERENCES " + Sanitize(key.Item1) + "(" + Sanitize(key.Item3) + ")");
             }
 
             statement.Append(String.Join(", ", columnDataList));
