@@ -233,8 +233,8 @@ namespace GartaRix.Data.SqlGeneration
         #region Create Table Query
 
         /// <summary>
-        /// With more than one key column, each key column still gets its own PRIMARY KEY clause
-        /// here. In that case only AUTOINCREMENT is left out.
+        /// With more than one key column, the key is declared once as a table constraint over
+        /// those columns. In that case AUTOINCREMENT is left out.
         /// </summary>
         public override string GetCreateTableStatement(
             string tableName,
@@ -259,7 +259,7 @@ namespace GartaRix.Data.SqlGeneration
                     columnDetails.Add(column.IsNullable.Value ? "NULL" : "NOT NULL");
                 }
 
-                if (column.IsKey)
+                if (column.IsKey && !multiKey)
                 {
                     // AUTOINCREMENT is only valid on an INTEGER PRIMARY KEY. That is why this
                     // check compares against the exact uppercase string that GetColumnDataType
@@ -282,6 +282,11 @@ namespace GartaRix.Data.SqlGeneration
                 }
 
                 columnStrings.Add(string.Join(" ", columnDetails));
+            }
+
+            if (multiKey)
+            {
+                columnStrings.Add("PRIMARY KEY(" + string.Join(", ", columns.Where(c => c.IsKey).Select(c => c.Name)) + ")");
             }
 
             foreach (var key in foreignKeys)
