@@ -61,7 +61,7 @@ namespace GartaRix.Data.SqlGeneration
                 if (orderCount > 0)
                     orderStatement = string.Join(",", orderBy);
                 else
-                    orderStatement = joins.Any() ? GetTableName<T>(fromTableAlias) + "." + ClassDescriptor.GetKeyColumnName<T>() : ClassDescriptor.GetKeyColumnName<T>();
+                    orderStatement = joins.Any() ? (string.IsNullOrWhiteSpace(fromTableAlias) ? ClassDescriptor.GetTableName<T>() : fromTableAlias) + "." + ClassDescriptor.GetKeyColumnName<T>() : ClassDescriptor.GetKeyColumnName<T>();
 
                 str.AppendFormat("ROW_NUMBER() OVER (ORDER BY {0}) AS RowNum, ", orderStatement);
             }
@@ -115,9 +115,9 @@ namespace GartaRix.Data.SqlGeneration
                 {
                     str.Append(" ) paged");
                     // Rows are numbered from 1, so skip is zero-based: skip 20, take 10 gives
-                    // RowNum BETWEEN 21 AND 30. If take is null, skip + take is null and the upper
-                    // bound is written as empty text.
-                    str.AppendFormat(" WHERE RowNum BETWEEN {0} AND {1}", skip + 1, skip + take);
+                    // RowNum BETWEEN 21 AND 30. If take is null, only the lower bound is
+                    // applied.
+                    str.AppendFormat(take != null ? " WHERE RowNum BETWEEN {0} AND {1}" : " WHERE RowNum >= {0}", skip + 1, skip + take);
                 }
             }
 
@@ -218,9 +218,9 @@ namespace GartaRix.Data.SqlGeneration
             foreach (var foreignProperty in ClassDescriptor.GetForeignProperties<T>())
             {
                 var foreignMap = ClassDescriptor.GetForeignColumn(foreignProperty);
-                // The constraint name is built only from the local key column, e.g. FK_CustomerId,
-                // so two tables using the same column name produce the same constraint name.
-                columnDefinitions.Add("CONSTRAINT FK_" + foreignMap.ThisKey + " FOREIGN KEY (" + foreignMap.ThisKey + ") REFERENCES " + foreignMap.OtherTable + "(" + foreignMap.OtherKey + ")");
+                // The constraint name is built from the table name and the local key column,
+                // e.g. [FK_Orders_CustomerId]; bracketed, as a schema-qualified table name has a dot.
+                columnDefinitions.Add("CONSTRAINT [FK_" + tableName + "_" + foreignMap.ThisKey + "] FOREIGN KEY (" + foreignMap.ThisKey + ") REFERENCES " + foreignMap.OtherTable + "(" + foreignMap.OtherKey + ")");
             }
 
             statement.Append(string.Join(", ", columnDefinitions));
