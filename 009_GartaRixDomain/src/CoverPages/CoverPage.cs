@@ -1,8 +1,8 @@
 namespace GartaRix.Domain.CoverPages;
 
 /// <summary>
-/// The properties are get-only, so the parameterless constructor leaves them at their defaults
-/// unless the deserializer can write to get-only properties.
+/// The properties are init-only, so a deserializer can set them after calling
+/// the parameterless constructor.
 /// </summary>
 public class CoverPage
 {
@@ -22,10 +22,10 @@ public class CoverPage
         Template = template;
     }
 
-    public Guid Id { get; }
-    public int AccountId { get; }
-    public int DeviceId { get; }
+    public Guid Id { get; init; }
+    public int AccountId { get; init; }
+    public int DeviceId { get; init; }
 
-    public TimeZone TimeZone { get; }
-    public ReadOnlyMemory<byte> Template { get; }
+    public TimeZone TimeZone { get; init; }
+    public ReadOnlyMemory<byte> Template { get; init; }
 }
