@@ -3,6 +3,7 @@ using System.Net;
 using System.IO;
 using System.Text;
 using System.Linq;
+using System.Globalization;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Collections;
@@ -72,14 +73,14 @@ namespace GARTEVIO.CYTATIX
 		/// </summary>
 		public string Version
 		{
-			get { return _ver.ToString(".0"); }
+			get { return _ver.ToString(".0", CultureInfo.InvariantCulture); }
 			set
 			{
-				// decimal.Parse and the ".0" format both follow the current culture. "2" gives
+				// decimal.Parse and the ".0" format both use the invariant culture. "2" gives
 				// _ver 2 and a base ending "/rest/2.0/api". _base is set only here, so every
 				// constructor must assign Version before any REST call.
-				_ver = decimal.Parse(value);
-				_base = string.Format(REST_API_URL, _ver);
+				_ver = decimal.Parse(value, CultureInfo.InvariantCulture);
+				_base = string.Format(CultureInfo.InvariantCulture, REST_API_URL, _ver);
 			}
 		}
 
@@ -172,8 +173,10 @@ namespace GARTEVIO.CYTATIX
 		public string Request(string url, string method, Hashtable vars, object json = null)
 		{
 			url = GetUrl(url);
-			// Reset so that a failed call returns null rather than the previous body.
+			// Reset so that a failed call returns null and a failing status rather than the
+			// previous body and status.
 			_response = null;
+			_statusCode = HttpStatusCode.ServiceUnavailable;
 
 			HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
 			// Timeout is in seconds, so 30 becomes 30000 ms. Zero or less leaves the
@@ -244,11 +247,14 @@ namespace GARTEVIO.CYTATIX
 			}
 			catch (WebException wex)
 			{
-				// A failure with no response, such as a timeout or a name lookup error, keeps the
-				// status code from the previous request.
+				// A failure with no response, such as a timeout or a name lookup error, leaves the
+				// status code at ServiceUnavailable.
 				HttpWebResponse response = (HttpWebResponse)wex.Response;
 				if (response != null)
+				{
 					_statusCode = response.StatusCode;
+					response.Close();
+				}
 			}
 
 			return _response;
@@ -697,6 +703,7 @@ namespace GARTEVIO.CYTATIX
 						frec.FaxImage = Convert.ToBase64String(imagebytes);
 
 						faxList.Add(frec);
+						frec = new FaxReceive();
 					}
 				}
 
