@@ -231,6 +231,7 @@ namespace GartaRix.IM
                 node = doc.SelectSingleNode("//configuration/notifications");
                 // Every child must be an element. A comment node here fails the XmlElement cast
                 // and makes Load return false. The same applies to queues and routes.
+                if (node != null)
                 foreach (XmlElement n in node.ChildNodes)
                 {
                     Models.Notification notification = new Models.Notification();
