@@ -96,7 +96,7 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
             "Content-Type: multipart/mixed; boundary=b\r\n\r\n--b\r\nContent-Type: image/tiff\r\nContent-Disposition: attachment; filename=eml.tif\r\n" +
             "Content-Transfer-Encoding: base64\r\n\r\n" + Convert.ToBase64String(File.ReadAllBytes(tiff)) + "\r\n--b--\r\n");
         Assert.NotNull(_faxService.WaitForLine(l => l.Contains("to 5550100205 accepted"), TimeSpan.FromSeconds(10)));
-        Assert.True(Eventually(() => Directory.GetFiles(Send).Length == 0));
+        Assert.True(Eventually(() => Directory.GetFiles(Send).Length == 0, 30));
     }
 
     [Fact]

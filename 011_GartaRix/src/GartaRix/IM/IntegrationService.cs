@@ -366,11 +366,14 @@ namespace GartaRix.IM
                                 catch (Exception e2)
                                 {
                                     _log.Error("error wriring file: " + e2.Message);
+                                    errors = true;
+                                    fileName = null;
                                 }
                             }
                         }
 
                         // add jobs to be sent
+                        if (fileName != null)
                         foreach (Recipient recipient in job.Recipients)
                         {
                             // Every recipient's job shares the same file.
@@ -383,7 +386,8 @@ namespace GartaRix.IM
                                 FileName = fileName,
                                 LocalId = job.LocalId,
                                 CallerId = job.CallerId,
-                                Tag = job.Tag
+                                Tag = job.Tag,
+                                DeleteWhenDone = job.Attachments.Exists(a => a.DeleteWhenDone && a.FileName == fileName)
                             };
                             _scheduler.Add(j);
                         }
@@ -398,7 +402,11 @@ namespace GartaRix.IM
                                     {
                                         _log.Debug("delete: " + attachment.FileName);
                                     }
-                                    File.Delete(attachment.FileName);
+                                    // the sent file stays while a job may redial it
+                                    if (attachment.FileName == fileName)
+                                        _scheduler.DeleteWhenDone(fileName);
+                                    else
+                                        File.Delete(attachment.FileName);
                                 }
                                 catch { }
                             }
@@ -415,6 +423,10 @@ namespace GartaRix.IM
             if (errors)
             {
                 string errorFile = Path.ChangeExtension(JobFile, ".bad");
+                if (File.Exists(errorFile))
+                {
+                    errorFile = Path.ChangeExtension(JobFile, "." + DateTime.Now.Ticks + ".bad");
+                }
                 // File.Move throws if the .bad file already exists; this call sits outside the
                 // try.
                 File.Move(JobFile, errorFile);

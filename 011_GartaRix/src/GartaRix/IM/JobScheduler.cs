@@ -275,6 +275,26 @@ namespace GartaRix.IM
 
 
 		/// <summary>
+		/// Deletes a sent file once no tracked job still sends it, so that a busy redial can read it.
+		/// </summary>
+		public void DeleteWhenDone(string fileName)
+		{
+			foreach (KeyValuePair<string, FaxJob> kv in _jobs)
+			{
+				if (fileName.Equals(kv.Value.FileName))
+				{
+					return;
+				}
+			}
+			try
+			{
+				File.Delete(fileName);
+			}
+			catch { }
+		}
+
+
+		/// <summary>
 		/// Compares dial numbers as exact strings. "555-0100" and "5550100" do not match. Null info
 		/// or no recipients gives false.
 		/// </summary>
@@ -416,6 +436,10 @@ namespace GartaRix.IM
 										}
 
 										ProcessNotifications(item);
+										if (item.DeleteWhenDone)
+										{
+											DeleteWhenDone(item.FileName);
+										}
 									}
 
 
@@ -458,6 +482,10 @@ namespace GartaRix.IM
 									FaxJob item = null;
 
 									_jobs.TryRemove(job.Key, out item);
+									if (item.DeleteWhenDone)
+									{
+										DeleteWhenDone(item.FileName);
+									}
                         
 									_log.Info(
 										String.Format("job: {0} discarded, retries exceeded",

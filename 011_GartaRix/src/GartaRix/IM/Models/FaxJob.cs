@@ -28,6 +28,10 @@ namespace GartaRix.IM.Models
 		public string UserId { get; set; }
 		public string Tag { get; set; }
 		public string JobFile { get; set; }
+		/// <summary>
+		/// The scheduler deletes FileName when this job is done and no other job still sends it.
+		/// </summary>
+		public bool DeleteWhenDone { get; set; }
 
 		public int DialAttempts { get; set; }
 		/// <summary>
