@@ -170,7 +170,7 @@ namespace GartaRix.IM.Formatters
         while ((line = reader.ReadLine()) != null)
         {
           if (line.Length == 0) continue;
-          var pos = line.Split(':');
+          var pos = line.Split(new[] { ':' }, 2);
           if (pos.Length <= 1) continue;
 
           switch(pos[0])
@@ -310,13 +310,15 @@ namespace GartaRix.IM.Formatters
               case "end":
 
 
-                if (section != null)
+                // the text of the block is its attachment unless it names one
+                if (section != null && !lines.ContainsKey("attach"))
                 {
                   section.Flush();
                   var tempFile = Path.GetTempFileName();
                   File.WriteAllText(tempFile, section.ToString());
                   lines.Add("attach", new string[] { "attach", "\"" + tempFile + "\"", "delete" });
                 }
+                section = null;
 
                 if (lines.Count <= 0) continue;
 
@@ -752,25 +754,25 @@ namespace GartaRix.IM.Formatters
       {
         StringBuilder data = new StringBuilder(FaxStatusXml);
         data.Replace("{errorcode}", ((int)job.Status.FaxResult).ToString());
-        data.Replace("{recipient}", job.DialNumber);
-        data.Replace("{uid}", job.Tag);
-        data.Replace("{faxfile}", job.FileName);
+        data.Replace("{recipient}", System.Security.SecurityElement.Escape(job.DialNumber));
+        data.Replace("{uid}", System.Security.SecurityElement.Escape(job.Tag));
+        data.Replace("{faxfile}", System.Security.SecurityElement.Escape(job.FileName));
 
         StringBuilder desc = new StringBuilder(File.ReadAllText(Path.Combine(Configuration.ScriptPath,
           (job.Status.FaxResult == Client.FaxResult.Success) 
           ? "faxmaker.ok" : "faxmaker.err"), Encoding.ASCII));
 
         if (job.Status.CompletedOn.HasValue == false) job.Status.CompletedOn = DateTime.Now;
-        desc.Replace("{number}", job.DialNumber);
+        desc.Replace("{number}", System.Security.SecurityElement.Escape(job.DialNumber));
         desc.Replace("{date}", job.Status.CompletedOn.Value.ToString("f"));
         desc.Replace("{duration}", string.Format("{0:d2}:{1:d2}", job.Status.ConnectTime/60, job.Status.ConnectTime % 60));
         desc.Replace("{speed}", job.Status.ConnectSpeed.ToString());
-        desc.Replace("{remoteid}", job.Status.RemoteId);
+        desc.Replace("{remoteid}", System.Security.SecurityElement.Escape(job.Status.RemoteId));
         desc.Replace("{pages}", job.Status.PagesDelivered.ToString());
         desc.Replace("{timestamp}", DateTime.Now.ToString("f"));
         desc.Replace("{status}", job.Status.FaxResult.ToString());
         desc.Replace("{jobid}", job.Status.JobId.ToString());
-        desc.Replace("{tag}", job.Tag);
+        desc.Replace("{tag}", System.Security.SecurityElement.Escape(job.Tag));
         desc.Replace("{retries}", "0");
         desc.Replace("{linenumber}", "1");
         desc.Replace("{resolution}", "Fine");
