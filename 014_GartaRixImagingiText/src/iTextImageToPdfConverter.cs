@@ -112,13 +112,18 @@ namespace GartaRix.Imaging.iText
           #endregion
                }
 
+               // Collects the iText part in memory when fallback PDFs are to be merged after it.
+               var itextOutput = failed.Count > 0 ? new MemoryStream() : outputStream;
+
                // best info out there on the layout element : https://kb.itextpdf.com/itext/how-to-use-layoutdocument
      #region Process images with iText library
                if (imagesDataSizes.Count > 0)
                {
-                    // The output stream is only written here when at least one image parsed;
-                    // otherwise it stays empty for the fallback step.
-                    var itextPdf = new PdfDocument(new PdfWriter(outputStream));
+                    // The iText part goes to memory when fallback PDFs must be merged with it,
+                    // otherwise straight to the output stream.
+                    var itextPdf = new PdfDocument(new PdfWriter(itextOutput));
+                    // Leaves the caller's stream open once the document is closed.
+                    itextPdf.SetCloseWriter(false);
                     itextPdf.SetDefaultPageSize(options.PageSize, options.Landscape);
                     //This document is what you use to add elements (images, tables, paragraphs etc.) to your PDF
                     // https://kb.itextpdf.com/itext/how-to-use-layoutdocument
@@ -186,7 +191,7 @@ namespace GartaRix.Imaging.iText
                if (failed.Count > 0)
                {
                     // Holds only the iText part at this point; empty when every input failed.
-                    var currentPdfBytes = outputStream.ToByteArray();
+                    var currentPdfBytes = ((MemoryStream)itextOutput).ToArray();
                     var allPdfs = currentPdfBytes.Length == 0
                          ? failed
                          : currentPdfBytes.ToSingleEnumerable().Concat(failed);
@@ -196,16 +201,14 @@ namespace GartaRix.Imaging.iText
                     if (allPdfs.Count() > 1)
                     {
                          var merged = _pdfMerger.Merge(allPdfs);
-                         // Overwrites from the start; the merged PDF is at least as long as the
-                         // iText part, so no stale bytes remain past its end.
-                         outputStream.Position = 0;
+                         // Nothing was written to the output stream yet, so the merged PDF is
+                         // its only content.
                          outputStream.Write(merged, 0, merged.Length);
                     }
                     else
                     {
                          //There was only one of these, we don't need to merge PDFs
                          var singlePdf = allPdfs.First();
-                         outputStream.Position = 0;
                          outputStream.Write(singlePdf, 0, singlePdf.Length);
                     }
                }
