@@ -43,9 +43,10 @@ namespace GartaRix.Imaging.iText
                     // still be read.
                     w.SetCloseStream(false);
                     var pdf = new PdfDocument(reader, w);
-                    ReplaceFormFields(pdf, model);
                     // Relies on ReplaceFormFields closing the document, which flushes the output;
-                    // if filling fails, the bytes may be incomplete.
+                    // if filling fails, no bytes are returned.
+                    if (!ReplaceFormFields(pdf, model))
+                         throw new InvalidOperationException("Cover page form filling failed.");
                     return ms.ToReadOnlySequence().ToArrayFast();
                }
           }
