@@ -25,6 +25,7 @@ namespace GartaRix.Integration.Service.Attributes
         /// </summary>
         private static bool _init;
         private static bool _enabled;
+        private static int _configuredPort;
 
         /// <summary>
         /// Initializes an instance of the <see cref="PortActionConstraint"/> class.
@@ -56,6 +57,7 @@ namespace GartaRix.Integration.Service.Attributes
                         {
                             _enabled = cfg.Enabled;
                             _port = cfg.Port;
+                            _configuredPort = cfg.Port;
                         }
                     }
                 }
@@ -68,8 +70,8 @@ namespace GartaRix.Integration.Service.Attributes
 
             if (_enabled)
             {                
-                // Host.Port is null when the Host header has no port, and null never equals _port.
-                return routeContext.HttpContext.Request.Host.Port == _port;
+                // Host.Port is null when the Host header has no port, and null never equals _configuredPort.
+                return routeContext.HttpContext.Request.Host.Port == _configuredPort;
             }
             // While IPP printing is disabled, this constraint rejects every request.
             return false;
