@@ -379,9 +379,9 @@ namespace GartaRix.Integration.Service
                         var mailSystemProvider = GetMailProvider(_settings.Email.Server);
 
                         var app = ConfidentialClientApplicationBuilder
-                            .Create(_settings.Email.ClientId)
-                            .WithClientSecret(_settings.Email.ClientSecret)
-                            .WithAuthority(new Uri(mailSystemProvider.Authority.Replace("{id}", _settings.Email.TenantId)), true)
+                            .Create(_protector.TryUnprotect(_settings.Email.ClientId))
+                            .WithClientSecret(_protector.TryUnprotect(_settings.Email.ClientSecret))
+                            .WithAuthority(new Uri(mailSystemProvider.Authority.Replace("{id}", _protector.TryUnprotect(_settings.Email.TenantId))), true)
                             .Build();
 
                         var result = await app.AcquireTokenForClient(mailSystemProvider.Scopes).ExecuteAsync();

@@ -183,7 +183,7 @@ namespace GartaRix.Integration.Service.Controllers
             }
 
             // display the main queue path if not provided
-            if ((model.Queue.Notifications[0].Type == NotificationType.File) 
+            if (model.Queue.Notifications != null && (model.Queue.Notifications[0].Type == NotificationType.File) 
                 && string.IsNullOrEmpty(model.Queue.Notifications[0].Path))
             {
                 // The main queue path is shown as a hint only while the first notification is a
@@ -276,9 +276,9 @@ namespace GartaRix.Integration.Service.Controllers
                 _settings.Email.Password = _protector.TryProtect(settings.Password);
                 _settings.Email.From = settings.From;
                 _settings.Email.UseOAuth2 = settings.UseOAuth2;
-                _settings.Email.ClientId = settings.ClientId;
-                _settings.Email.TenantId = settings.TenantId;
-                _settings.Email.ClientSecret = settings.ClientSecret;
+                _settings.Email.ClientId = _protector.TryProtect(settings.ClientId);
+                _settings.Email.TenantId = _protector.TryProtect(settings.TenantId);
+                _settings.Email.ClientSecret = _protector.TryProtect(settings.ClientSecret);
             }
             Tools.UpdateSettings(_settings, null);
             return View(settings);
