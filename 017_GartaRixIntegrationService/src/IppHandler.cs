@@ -263,7 +263,7 @@ public class IppHandler
 		List<IppAttribute> attributes =
 		[
 			new IppAttribute(Tag.Integer, "job-id", item.Id),
-			new IppAttribute(Tag.Uri, "job-uri", $"{printerUri}/{item.Id}"),
+			new IppAttribute(Tag.Uri, "job-uri", $"{printerUri?.Value}/{item.Id}"),
 			new IppAttribute(Tag.Enum, "job-state", (int) JobState.Pending),
 			new IppAttribute(Tag.Keyword, "job-state-reasons", "job-queued"),
 			new IppAttribute(Tag.Integer, "number-of-intervening-jobs", queuedCount)
