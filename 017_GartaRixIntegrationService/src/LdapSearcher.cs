@@ -66,21 +66,23 @@ public class LdapSearcher
             var identifier = new LdapDirectoryIdentifier(server);
             conn = new LdapConnection(identifier, credential);
 
-            // The SSL option is set only on Windows, and any failure setting it is ignored, so the
-            // bind goes ahead on the default transport.
+            // When SSL is required it is set on every platform and a failure stops the search;
+            // otherwise the option is set only on Windows and a failure setting it is ignored.
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
                 try
                 {
                     conn.SessionOptions.SecureSocketLayer = _settings.Ldap.UseSSL;
                 }
-                catch { }
+                catch when (!_settings.Ldap.UseSSL) { }
             }
             else
             {
                 // Off Windows only a simple bind takes explicit credentials.
                 conn.AuthType = AuthType.Basic;
                 conn.SessionOptions.ProtocolVersion = 3;
+                if (_settings.Ldap.UseSSL)
+                    conn.SessionOptions.SecureSocketLayer = true;
             }
 
             conn.Bind();
