@@ -140,9 +140,8 @@ public class LinePrinter : IDisposable
             return LinePrinterResult.QueueCommandError;
         }
 
-        // The declared count is the string's char length, while UTF-8 bytes are sent; the two
-        // match only for ASCII host, user and file names.
-        success = await SendCommand(0x02, controlFile.Length.ToString() + " " + cName);
+        // The declared count is the control file's UTF-8 byte length, matching the bytes sent.
+        success = await SendCommand(0x02, Encoding.UTF8.GetByteCount(controlFile).ToString() + " " + cName);
         if (!success)
         {
             return LinePrinterResult.ControlCommandError;
@@ -227,13 +226,22 @@ public class LinePrinter : IDisposable
     }
 
     /// <summary>
-    /// A zero first byte means acknowledged. A read that returns no bytes leaves the buffer zero
-    /// and is therefore also taken as success.
+    /// A zero first byte means acknowledged. A read that returns no bytes, or that gets nothing
+    /// within WriteTimeout, is taken as failure.
     /// </summary>
     private async Task<bool> ReadAckAsync()
     {
         byte[] buffer = new byte[4];
-        await _stream!.ReadAsync(buffer, 0, 4);
-        return buffer[0] == 0;
+        using var cts = new CancellationTokenSource(WriteTimeout);
+        int read;
+        try
+        {
+            read = await _stream!.ReadAsync(buffer.AsMemory(0, 4), cts.Token);
+        }
+        catch (OperationCanceledException)
+        {
+            return false;
+        }
+        return read > 0 && buffer[0] == 0;
     }
 }
