@@ -52,7 +52,7 @@ namespace GartaRix.Integration.Service
                 string emailTemplate = await File.ReadAllTextAsync(Path.Combine(_settings.TemplatePath, "mail_receive.html"));
                 string? htmlBody = emailTemplate;
 
-                var hasInsights = (receive?.AnalyzeFormResult?.AnalyzeResult.InsightResults != null);
+                var hasInsights = (receive?.AnalyzeFormResult?.AnalyzeResult?.InsightResults != null);
                 if (!hasInsights)
                 {
                     var locInsights = htmlBody.IndexOf("<div id=\"insights\"");
@@ -63,7 +63,7 @@ namespace GartaRix.Integration.Service
                     }
                 }
 
-                var hasResults = (receive?.AnalyzeFormResult?.AnalyzeResult.DocumentResults != null);
+                var hasResults = (receive?.AnalyzeFormResult?.AnalyzeResult?.DocumentResults != null);
                 if (!hasResults)
                 {
                     var locResults = htmlBody.IndexOf("<div id=\"results\"");
