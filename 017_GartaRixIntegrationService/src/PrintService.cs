@@ -61,7 +61,7 @@ public class PrintService : BackgroundService
                     .AcceptTcpClientAsync()
                     .ContinueWith((t) => { return t.Result; }, cancellationToken);
 
-                ConnectionHandler(client, cancellationToken);
+                _ = Task.Run(() => ConnectionHandler(client, cancellationToken), CancellationToken.None);
 
             }
             catch (Exception e)
@@ -161,6 +161,10 @@ public class PrintService : BackgroundService
 
                             state.State = LprState.SubCommand;
                         }
+                    }
+                    else
+                    {
+                        break;
                     }
                 }
                 else
