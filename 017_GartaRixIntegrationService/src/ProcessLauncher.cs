@@ -73,7 +73,7 @@ namespace GartaRix.Integration.Service
                         UseShellExecute = false,
                         CreateNoWindow = true,
                         FileName = what,
-                        Arguments = $"-NoProfile -ExecutionPolicy unrestricted -file {fileName.ToQuoted()} {fileParam.ToQuoted()}"
+                        Arguments = $"-NoProfile -ExecutionPolicy unrestricted -file {fileName.ToQuoted()} {string.Join(' ', args)}"
                     };
                 }
                 else
