@@ -54,7 +54,7 @@ public class CtrlJobProcessor : IJobProcessor
                 {
                     if (currentLine.Length > 0 )
                     {
-                        var parts = currentLine.Split(':');
+                        var parts = currentLine.Split(new[] { ':' }, 2);
                         if (parts.Length > 1)
                         {
                             switch (parts[0])
