@@ -149,9 +149,12 @@ public class EmlJobProcessor : IJobProcessor
                 var tempFile = Tools.UniqueFile(Path.Combine(tempPath, fileName));
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    attachment.WriteTo(ms, contentOnly: true);
+                    if (attachment is MimePart part)
+                        part.Content?.DecodeTo(ms);
+                    else
+                        attachment.WriteTo(ms, contentOnly: true);
                     stream.Flush();
-                    var result = Convert.FromBase64String(Encoding.UTF8.GetString(ms.ToArray()));
+                    var result = ms.ToArray();
                     File.WriteAllBytes(tempFile, result);
                     jobInfo.Attachments.Add(new Attachment { FileName = tempFile, DeleteWhenDone = true });
                 }
