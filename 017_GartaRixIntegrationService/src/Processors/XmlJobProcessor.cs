@@ -120,9 +120,8 @@ public class XmlJobProcessor : IJobProcessor
                 var recipientElems = doc.DocumentElement.SelectNodes("Recipients/Recipient");
                 foreach (XmlNode recipientElem in recipientElems)
                 {
-                    // A Recipient without DialNumber throws here. The catch below then returns the
-                    // JobInfo as filled so far, with earlier recipients kept and no attachments or
-                    // cover page.
+                    // A Recipient without DialNumber throws here. The catch below then returns an
+                    // empty JobInfo.
                     var recipient = new Recipient
                     {
                         DialNumber = recipientElem.SelectSingleNode("DialNumber").InnerText,
@@ -186,9 +185,10 @@ public class XmlJobProcessor : IJobProcessor
         }
         catch (Exception ex)
         {
-            // Only the message is logged. The caller still gets a JobInfo and must check it for
+            // Only the message is logged. The caller gets an empty JobInfo and must check it for
             // recipients and attachments.
             _logger.LogError("parse file error: " + ex.Message);
+            return new JobInfo();
         }
         return jobInfo;
     }
