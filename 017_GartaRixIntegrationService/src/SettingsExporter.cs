@@ -41,7 +41,7 @@ public class SettingsExporter
 
             // The object serializes with ErisSettings as its only property, which becomes the XML
             // root element that Import checks for.
-            var doc = JsonConvert.DeserializeXmlNode(JsonConvert.SerializeObject(exportObject));
+            var doc = JsonConvert.DeserializeXmlNode(JsonConvert.SerializeObject(exportObject), null, true);
 
             doc.Save(exportFile);
         }
