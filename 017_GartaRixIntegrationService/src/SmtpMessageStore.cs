@@ -47,6 +47,7 @@ public class SmtpMessageStore : MessageStore
             if (_settings.SmtpServer.EmailDomains != null && _settings.SmtpServer.EmailDomains.Length > 0)
             {
                 var rejects = new List<IMailbox>();
+                var relayed = false;
                 foreach (var to in transaction.To)
                 {
                     var valid = _settings.SmtpServer.EmailDomains.Any(m => m.Equals(to.Host, StringComparison.InvariantCultureIgnoreCase));
@@ -58,7 +59,11 @@ public class SmtpMessageStore : MessageStore
                             {
                                 var relayTo = MailboxAddress.Parse(to.AsAddress());
                                 var relayResponse = await RelayMessage(context, stream, relayTo);
-                                return relayResponse;
+                                if (relayResponse.ReplyCode != SmtpReplyCode.Ok)
+                                    return relayResponse;
+                                relayed = true;
+                                rejects.Add(to);
+                                continue;
                             }
                             catch (Exception ex)
                             {
@@ -75,10 +80,10 @@ public class SmtpMessageStore : MessageStore
                     foreach (var reject in rejects)
                         transaction.To.Remove(reject);
                     if (transaction.To.Count == 0)
-                        return SmtpResponse.MailboxNameNotAllowed;
+                        return relayed ? SmtpResponse.Ok : SmtpResponse.MailboxNameNotAllowed;
                 }
             }
-            var filePath = Path.Combine(_path, $"{Environment.TickCount64}.eml");
+            var filePath = Path.Combine(_path, $"{Environment.TickCount64}-{Guid.NewGuid():N}.eml");
             File.WriteAllBytes(filePath, stream.ToArray());
             return SmtpResponse.Ok;
         }
