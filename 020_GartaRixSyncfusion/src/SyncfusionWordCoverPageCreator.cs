@@ -36,7 +36,8 @@ namespace GartaRix.Syncfusion
             using (var inputStream = _memoryStreamFactory.Create("wordcoverpagecreator-convert-input", coverPageData))
             using (var resultStream = _memoryStreamFactory.Create("wordcoverpagecreator-convert-output"))
             {
-                Create(inputStream, resultStream, model);
+                if (!Create(inputStream, resultStream, model))
+                    throw new InvalidOperationException("The word cover page could not be created.");
 
                 return resultStream.ToReadOnlySequence().ToArrayFast();
             }
