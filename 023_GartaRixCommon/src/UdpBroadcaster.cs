@@ -86,6 +86,7 @@ namespace GartaRix.Common
                 return false;
             // Start the listener thread
             Thread thread = new Thread(this.ListenerThread);
+            thread.IsBackground = true;
             thread.Start();
             return _running = true;
         }
@@ -112,12 +113,13 @@ namespace GartaRix.Common
 
         private void ListenerThread()
         {
+            UdpClient listener = null;
             try
             {
                 IPEndPoint listenerEndPoint = new IPEndPoint(IPAddress.Any, _port);
                 // Binds the port before ReuseAddress is set, so the option applies only after the
                 // bind has already happened.
-                _listener = new UdpClient(_port);
+                _listener = listener = new UdpClient(_port);
                 _listener.EnableBroadcast = true;
                 _listener.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 while (true)
@@ -126,19 +128,27 @@ namespace GartaRix.Common
                     // sender's address.
                     byte[] data = _listener.Receive(ref listenerEndPoint);
 
-                    // Handlers run on the listener thread; an exception from one ends the loop
-                    // silently, leaving IsRunning still true.
+                    // Handlers run on the listener thread; an exception from one is dropped and
+                    // listening goes on. A failing socket ends the loop and clears IsRunning.
                     if (_broadcastEvent != null)
                     {
                         UdpBroadcastEventArgs args = new UdpBroadcastEventArgs();
                         args.Data = data;
                         args.EndPoint = listenerEndPoint;
-                        _broadcastEvent.Invoke(args);
+                        try
+                        {
+                            _broadcastEvent.Invoke(args);
+                        }
+                        catch
+                        {
+                        }
                     }
                 }
             }
             catch
             {
+                if (_listener == listener)
+                    StopListener();
             }
         }
 
