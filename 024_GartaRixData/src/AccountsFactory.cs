@@ -151,6 +151,8 @@ namespace GartaRix.Data
             try
             {
                 valid = (int)_adapter.ValidateUser(account, user, password) != 0;
+                if (valid && updateLastConnected)
+                    UpdateLastConnected(account);
             }
             catch
             { }
