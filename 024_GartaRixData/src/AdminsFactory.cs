@@ -142,12 +142,12 @@ namespace GartaRix.Data
                 cmd.CommandType = CommandType.StoredProcedure;
 
                 SqlParameter sp = cmd.Parameters.Add("@StartDate", SqlDbType.DateTime);
-                // Converts to UTC and then sends only the date as text, so the time of day is
-                // dropped. The string is parsed back to a DateTime using the current culture.
-                sp.Value = start.ToUniversalTime().ToShortDateString();
+                // Converts to UTC and sends the full date and time as a DateTime value, so the
+                // time of day is kept and no culture-dependent text parsing takes place.
+                sp.Value = start.ToUniversalTime();
 
                 sp = cmd.Parameters.Add("@EndDate", SqlDbType.DateTime);
-                sp.Value = end.ToUniversalTime().ToShortDateString();
+                sp.Value = end.ToUniversalTime();
 
                 if(account != null)
                 { 
