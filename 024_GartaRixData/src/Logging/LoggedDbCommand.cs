@@ -192,8 +192,8 @@ public class LoggedDbCommand : DbCommand
             sb.Append(" [ ");
             foreach (DbParameter parameter in Parameters)
             {
-                // An empty ParameterName would throw IndexOutOfRangeException here.
-                var name = parameter.ParameterName[0] == '@' ? parameter.ParameterName : '@' + parameter.ParameterName;
+                // An empty ParameterName is shown as "@".
+                var name = parameter.ParameterName.StartsWith('@') ? parameter.ParameterName : '@' + parameter.ParameterName;
                 var value = parameter.Value;
 
                 if (!DisplaySensitiveParameters && _sensitiveParameters.Contains(name))
