@@ -32,7 +32,7 @@ public class AttributeMappingProvider : IMappingProvider
     public IEnumerable<ClassMap> GetAllClassMaps()
     {
         // After the first full enumeration, only the types recorded then are returned. A partial
-        // enumeration leaves a partial set that later calls reuse.
+        // enumeration records nothing, so a later call scans again.
         if (_discoveredTypes.Count > 0)
         {
             foreach (var type in _discoveredTypes)
@@ -47,15 +47,18 @@ public class AttributeMappingProvider : IMappingProvider
                 .SelectMany(x => x.GetTypes())
                 .Where(t => IsAssignableClass(t));
 
+            var discovered = new HashSet<Type>();
+
             foreach (
                 var entityType in entityTypes)
             {
-                // The HashSet is not synchronised, so concurrent first enumerations can corrupt
-                // it.
-                _discoveredTypes.Add(entityType);
+                // Each enumeration fills its own set, which is stored only once it is complete.
+                discovered.Add(entityType);
 
                 yield return GetClassMap(entityType);
             }
+
+            _discoveredTypes = discovered;
         }
     }
 
