@@ -17,9 +17,9 @@ public class FluentMappingProvider : IMappingProvider
     {
         foreach (var assembly in classMapAssemblies)
         {
-            // Every type assignable to IClassMapper is picked up, including the interface itself
-            // and any abstract type, since the filter checks nothing else.
-            var classMaps = assembly.GetTypes().Where(x => typeof(IClassMapper).IsAssignableFrom(x));
+            // Every concrete type assignable to IClassMapper is picked up; interfaces and abstract
+            // types are skipped.
+            var classMaps = assembly.GetTypes().Where(x => typeof(IClassMapper).IsAssignableFrom(x) && !x.IsInterface && !x.IsAbstract);
 
             foreach (var classMap in classMaps)
             {
