@@ -242,7 +242,7 @@ namespace GartaRix.Data
                 // Same-country numbers with no route go straight to the default queue.
                 try
                 {
-                    EFaxDataSet.EFaxQueueRoutesRow row = GetRoute(country, local);
+                    EFaxDataSet.EFaxQueueRoutesRow row = GetRoute(origin, local);
                     if (row != null)
                     {
                         queue = row.QueueId;
