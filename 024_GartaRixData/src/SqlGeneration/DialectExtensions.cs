@@ -129,11 +129,10 @@ namespace GartaRix.Data.SqlGeneration
 
 		public static string GetInsertRecordStatement<T>(this Dialect dialect, bool returnIdentity = false)
 		{
-			// Statements are cached per entity type and identity flag, keyed by a hash of that
-			// name; two names hashing alike would share one cached statement. The dialect is
-			// ignored after the first call, so every dialect gets the statement built by whichever
-			// dialect came first.
-			return _cachedQueries.GetOrAdd(GetQueryId("INSERT_" + typeof(T).FullName + (returnIdentity ? "_IDENTITY" : "")), (int queryId) =>
+			// Statements are cached per dialect type, entity type and identity flag, keyed by a hash
+			// of that name; two names hashing alike would share one cached statement. Each dialect
+			// type gets the statement built by that dialect.
+			return _cachedQueries.GetOrAdd(GetQueryId("INSERT_" + dialect.GetType().FullName + "_" + typeof(T).FullName + (returnIdentity ? "_IDENTITY" : "")), (int queryId) =>
 			{
 				// Auto-incremented keys are left out so the database fills them; assigned keys are
 				// included. Foreign, formula and unmapped columns are never inserted.
