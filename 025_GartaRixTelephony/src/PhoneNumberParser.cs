@@ -2185,7 +2185,7 @@ namespace GartaRix.Telephony {
 				// The E.164 format requires that the number start with a '+' and have
 				// a maximum of 15 digits not including the leader.
 				if (forceE164 && number[0] != '+' && !HasDialPrefix(number)) {
-					number = "+" + number;
+					number = FilterNumber("+" + number);
 				}
 
 				// Throws on empty input. It is caught below, and the empty filtered string is
