@@ -74,7 +74,11 @@ namespace GartaRix
                     if (_started)
                     {
                         // Register initial SQL
-                        RegisterNotification();
+                        if (!RegisterNotification())
+                        {
+                            SqlDependency.Stop(_connectString, _queue);
+                            _started = false;
+                        }
                     }
                 }
 
@@ -124,15 +128,15 @@ namespace GartaRix
             }
 
             // Reset?
-            if (_auto)
+            if (_auto && e.Type != SqlNotificationType.Subscribe)
             {
                 RegisterNotification();
             }
         }
 
         /// <summary>
-        /// Registration returns false on any error, and callers here ignore that, so a failed
-        /// re-registration silently ends tracking.
+        /// Registration returns false on any error, and re-registration after a notification ignores
+        /// that, so a failed re-registration silently ends tracking.
         /// </summary>
         private bool RegisterNotification()
         {
