@@ -189,6 +189,8 @@ namespace WelsaRix.FaxServer
 
             // Channels are created in driver order, so FaxChannels[i] is driver channel i, and
             // each one is committed once before use.
+            FaxChannels.Clear();
+            FaxModules.Clear();
             int channels = _faxDriver.GetChannelCount();
             for (int i = 0; i < channels; i++)
             {
@@ -237,8 +239,8 @@ namespace WelsaRix.FaxServer
             }
             _log.Info("fax service stop requested");
 
-            // FaxChannels and FaxModules are not cleared here, so a second Start after Stop
-            // appends another full set to each list.
+            // FaxChannels and FaxModules are not cleared here; a second Start after Stop
+            // rebuilds both lists.
             _faxDriver.Stop();
             _started = false;
                      
