@@ -319,8 +319,8 @@ namespace GartaRix.Data.SqlGeneration
         {
             var statement = _builderCreator();
 
-            // When more than one column is marked as a key, each key column receives its own
-            // PRIMARY KEY clause.
+            // When more than one column is marked as a key, they share one table-level PRIMARY
+            // KEY clause.
             bool multipleKeys = columns.Count(c => c.Item3) > 1;
 
             // The create is guarded by an existence check, so running it again does nothing. N'U'
@@ -335,10 +335,10 @@ namespace GartaRix.Data.SqlGeneration
                 var columnData = new List<string>() { Sanitize(col.Item1) + @" " + type };
                 if (col.Item7.HasValue)
                     columnData.Add(col.Item7.Value ? @"NULL" : @"NOT NULL");
-                if (col.Item3)
+                if (col.Item3 && !multipleKeys)
                 {
                     // IDENTITY is added only to a single integer key that is flagged
-                    // autoincrement. Other key types, and composite keys, get a plain PRIMARY KEY.
+                    // autoincrement. Other key types get a plain PRIMARY KEY.
                     if (type == "int" || type == "tinyint" || type == "smallint" || type == "bigint")
                     {
                         if (!multipleKeys)
@@ -365,6 +365,9 @@ namespace GartaRix.Data.SqlGeneration
 
                 columnDataList.Add(String.Join(" ", columnData));
             }
+
+            if (multipleKeys)
+                columnDataList.Add("PRIMARY KEY (" + String.Join(", ", columns.Where(c => c.Item3).Select(c => Sanitize(c.Item1))) + ")");
 
             foreach (var key in foreignKeys)
             {
