@@ -196,10 +196,11 @@ namespace GartaRix.Data.SqlGeneration
                 if (isNullable != null)
                     columnDefinition.Add(isNullable.Value ? "NULL" : "NOT NULL");
 
-                if (ClassDescriptor.IsKey(column.Key))
+                if (ClassDescriptor.IsKey(column.Key) && !keyHasMultipleColumns)
                 {
                     // IDENTITY is added only for a single-column integer key that is not marked as
-                    // assigned. Composite keys and non-integer keys get a plain PRIMARY KEY.
+                    // assigned. Non-integer keys get a plain PRIMARY KEY; composite keys get one
+                    // table-level PRIMARY KEY below.
                     if ((toNativeType == "int" || toNativeType == "tinyint" || toNativeType == "smallint" || toNativeType == "bigint") && !keyHasMultipleColumns)
                     {
                         if (ClassDescriptor.IsKeyAssigned(column.Key))
@@ -214,6 +215,9 @@ namespace GartaRix.Data.SqlGeneration
                 }
                 columnDefinitions.Add(string.Join(" ", columnDefinition));
             }
+
+            if (keyHasMultipleColumns)
+                columnDefinitions.Add("PRIMARY KEY (" + string.Join(", ", ClassDescriptor.GetColumns<T>().Where(c => ClassDescriptor.IsKey(c.Key)).Select(c => "[" + c.Value + "]")) + ")");
 
             foreach (var foreignProperty in ClassDescriptor.GetForeignProperties<T>())
             {
