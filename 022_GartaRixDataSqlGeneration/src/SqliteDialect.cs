@@ -147,8 +147,9 @@ namespace GartaRix.Data.SqlGeneration
                     {
                         columnDefinition.Add(isNullable.Value ? "NULL" : "NOT NULL");
                     }
-                    // Every key property gets PRIMARY KEY on its own column definition.
-                    if (IsKey(property))
+                    // A single key property gets PRIMARY KEY on its own column definition;
+                    // several key properties share one table-level PRIMARY KEY below.
+                    if (IsKey(property) && !hasMultipleKeys)
                     {
                         // Auto increment is only definable on ROWID which is INTEGER and there can be only one rowid
                         if ((dataType == "INTEGER" && !hasMultipleKeys))
@@ -172,6 +173,11 @@ namespace GartaRix.Data.SqlGeneration
                     }
                     columnDefinitions.Add(string.Join(" ", columnDefinition));
                 }
+            }
+
+            if (hasMultipleKeys)
+            {
+                columnDefinitions.Add("PRIMARY KEY(" + string.Join(", ", GetColumns<T>().Where(c => IsKey(c.Key)).Select(c => c.Value)) + ")");
             }
 
             // Table constraints are added after all column definitions, which is the order
