@@ -47,4 +47,51 @@ public class DialectTests
         Assert.Equal(insert, dialect.GetInsertRecordStatement("Notes", new[] { "Text", "Author" }, true));
         Assert.Equal(update, dialect.GetUpdateRecordStatement("Notes", new[] { "Text", "Author" }, "Id = @Id"));
     }
+
+    /// <summary>
+    /// Two key columns make one composite primary key; each engine rejects a second PRIMARY KEY.
+    /// </summary>
+    [Theory]
+    [InlineData("SqlServer", "PRIMARY KEY ([RouteId], [Digits])")]
+    [InlineData("MySql", "PRIMARY KEY(RouteId, Digits)")]
+    [InlineData("PostgreSql", "PRIMARY KEY(RouteId, Digits)")]
+    public void Create_table_with_two_key_columns_has_one_primary_key(string engine, string primaryKey)
+    {
+        Dialect dialect = engine switch
+        {
+            "SqlServer" => SqlServerDialect.Instance,
+            "MySql" => MySqlDialect.Default,
+            _ => PostgreSqlDialect.Default
+        };
+
+        var sql = dialect.GetCreateTableStatement<RouteDigit>();
+        Assert.Contains(primaryKey, sql);
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(sql, "PRIMARY KEY"));
+    }
+
+    /// <summary>
+    /// With no database name the table and its columns are looked up in the current schema.
+    /// </summary>
+    [Theory]
+    [InlineData("MySql", "table_schema = DATABASE() AND table_name = 'Notes'")]
+    [InlineData("PostgreSql", "table_schema = current_schema() AND table_name = 'Notes'")]
+    public void Table_exists_and_columns_look_in_the_current_schema(string engine, string filter)
+    {
+        Dialect dialect = engine == "MySql" ? MySqlDialect.Default : PostgreSqlDialect.Default;
+        Assert.Contains(filter, dialect.GetTableExistsStatement("Notes"));
+        Assert.Contains(filter, dialect.GetTableColumnsStatement("Notes"));
+    }
+
+    [Fact]
+    public void SqlServer_pages_by_parameters_in_legacy_mode_and_names_foreign_keys_per_table()
+    {
+        Assert.Equal(
+            "SELECT * FROM (SELECT ROW_NUMBER() OVER (ORDER BY [Id]) AS RowNum, * FROM [Notes] WITH (NOLOCK) ) paged WHERE RowNum BETWEEN @skip + 1 AND @skip + @take;",
+            SqlServerDialect.InstanceWithLegacyPagination.GetSelectStatement("Notes", null, "[Notes]", null, null, null, null, null, false, null, null, "Id", null, "skip", "take"));
+
+        var columns = new[] { ("CategoryId", typeof(int), false, false, (string)null, (int?)null, (bool?)null) };
+        var foreignKeys = new[] { ("Categories", "CategoryId", "Id") };
+        Assert.Contains("CONSTRAINT [FK_Items_CategoryId]", SqlServerDialect.Instance.GetCreateTableStatement("Items", columns, foreignKeys));
+        Assert.Contains("CONSTRAINT [FK_Notes_CategoryId]", SqlServerDialect.Instance.GetCreateTableStatement("Notes", columns, foreignKeys));
+    }
 }

@@ -75,3 +75,11 @@ public class NotesByAuthorQuery : SelectQuery<Note>
     protected override string Where => "Author = @Author";
     public override object CommandParameters => new { Author };
 }
+
+/// <summary>A table keyed by two assigned columns.</summary>
+[Table("RouteDigits")]
+public class RouteDigit
+{
+    [Key, KeyAssigned] public int RouteId { get; set; }
+    [Key, KeyAssigned] public string Digits { get; set; }
+}

@@ -150,6 +150,19 @@ public class SqliteRepositoryTests : IClassFixture<SqliteDatabase>
     }
 
     [Fact]
+    public async Task Create_table_keys_a_table_by_two_columns()
+    {
+        var factory = _services.GetRequiredService<IConnectionFactory>();
+        await factory.ExecuteCreateTableAsync<RouteDigit>((DataSource)null);
+        var digits = _services.GetRequiredService<IAsyncRepository<RouteDigit>>();
+        await digits.InsertAsync(new RouteDigit { RouteId = 1, Digits = "10" });
+        await digits.InsertAsync(new RouteDigit { RouteId = 1, Digits = "11" });
+
+        Assert.Equal(2, await digits.CountAsync());
+        await Assert.ThrowsAnyAsync<Exception>(() => digits.InsertAsync(new RouteDigit { RouteId = 1, Digits = "10" }));
+    }
+
+    [Fact]
     public async Task Inserts_bind_a_null_column_as_null()
     {
         var factory = _services.GetRequiredService<IConnectionFactory>();
