@@ -78,6 +78,19 @@ public class FeederTests : IClassFixture<FeederTests.Run>
     }
 
     [Fact]
+    public async Task S9_LpdServesAClientWhileAnotherIsIdle()
+    {
+        // a client that connected and has sent nothing yet does not hold up the next one
+        using var idle = new TcpClient("127.0.0.1", _run.LpdPort);
+        using var client = new TcpClient("127.0.0.1", _run.LpdPort);
+        var stream = client.GetStream();
+        await stream.WriteAsync(Encoding.ASCII.GetBytes("\x02" + "fax\n"));
+        var ack = new byte[1];
+        Assert.Equal(1, await stream.ReadAsync(ack).AsTask().WaitAsync(TimeSpan.FromSeconds(5)));
+        Assert.Equal(0, ack[0]);
+    }
+
+    [Fact]
     public async Task S10_SftpFileToFax()
     {
         using (var sftp = new SftpClient("127.0.0.1", _run.SftpPort, Environment.UserName, new PrivateKeyFile(_run.ClientKey)))

@@ -92,6 +92,17 @@ public class ReceiverTests : IClassFixture<ReceiverTests.Run>
         await Run.WaitUntil(() => _run.Service.Log.Contains($"fax {printFax} not delivered"));
         Assert.Contains(printFax, _run.UnreadFaxes());
 
+        // a printer that closes the connection instead of acknowledging the data file has not
+        // printed it: still not delivered, still unread
+        using (var dropping = new LpdListener(_run.DownPrinterPort, ackData: false))
+        {
+            _run.Drop(null);
+            await Run.WaitUntil(() => !dropping.Jobs.IsEmpty);
+        }
+        await Run.WaitUntil(() => _run.Service.Log.Contains($"fax {printFax} received")
+            || _run.Service.Log.Split($"fax {printFax} not delivered").Length > 2);
+        Assert.Contains(printFax, _run.UnreadFaxes());
+
         // the printer is back; the next fax's push starts a pass that delivers both
         using var printer = new LpdListener(_run.DownPrinterPort);
         _run.Drop(null);
@@ -258,9 +269,11 @@ public class ReceiverTests : IClassFixture<ReceiverTests.Run>
     private sealed class LpdListener : IDisposable
     {
         private readonly TcpListener _listener;
+        private readonly bool _ackData;
 
-        public LpdListener(int port)
+        public LpdListener(int port, bool ackData = true)
         {
+            _ackData = ackData;
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
             _ = AcceptAsync();
@@ -295,6 +308,8 @@ public class ReceiverTests : IClassFixture<ReceiverTests.Run>
                         var bytes = new byte[int.Parse(ReadLine(stream).Split(' ')[0]) + 1];
                         stream.WriteByte(0);
                         await stream.ReadExactlyAsync(bytes);
+                        if (command == 3 && !_ackData)
+                            break;
                         stream.WriteByte(0);
                         if (command == 2)
                             control = Encoding.ASCII.GetString(bytes, 0, bytes.Length - 1);
