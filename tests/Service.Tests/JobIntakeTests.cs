@@ -70,14 +70,44 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
     }
 
     [Fact]
+    public async Task S7_CtlJob_FileNameWithColon()
+    {
+        var tiff = _run.Document("scan 10:30.tif", MakeTiff(1));
+        _run.Drop("order10.ctl", $"recipientAddress: 5550302\nfilename: {tiff}\n");
+
+        var row = Assert.Single(await _run.WaitForOutboxAsync("order10.ctl", 1));
+        Assert.Equal(("5550302", 1), (row.DialNumber, row.TotalPages));
+    }
+
+    [Fact]
+    public async Task S7_EmlJob_TextAttachmentNotBase64_AndTheNextAttachment()
+    {
+        var pdf = Convert.ToBase64String(Pdf("mailed"));
+        _run.Drop("mail.eml", $"From: Ann <ann@example.test>\r\nTo: 5550701@fax.localhost\r\nMessage-ID: <eml-7@example.test>\r\n"
+            + "MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b\"\r\n\r\n"
+            + "--b\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=note.txt\r\n\r\na note\r\n"
+            + $"--b\r\nContent-Type: application/pdf\r\nContent-Disposition: attachment; filename=letter.pdf\r\n"
+            + $"Content-Transfer-Encoding: base64\r\n\r\n{pdf}\r\n--b--\r\n");
+
+        var row = Assert.Single(await _run.WaitForOutboxAsync("mail.eml", 1));
+        Assert.Equal(("5550701", "Eml", 2), (row.DialNumber, row.Processor, row.TotalPages));
+    }
+
+    [Fact]
     public async Task S7_FilesNoProcessorAcceptsOrThatFail_AreSetAside()
     {
         _run.Drop("notes.txt", "not a job");
         _run.Drop("missing.xml", "<FaxJob><Recipients><Recipient><DialNumber>5550601</DialNumber></Recipient></Recipients>"
             + "<Attachments><Attachment><FileName>/nonexistent/a.pdf</FileName></Attachment></Attachments></FaxJob>");
+        // the second attachment names no file: the job is not sent with the first alone
+        var pdf = _run.Document("first.pdf", Pdf("first"));
+        _run.Drop("partial.xml", "<FaxJob><Recipients><Recipient><DialNumber>5550602</DialNumber></Recipient></Recipients>"
+            + $"<Attachments><Attachment><FileName>{pdf}</FileName></Attachment><Attachment /></Attachments></FaxJob>");
 
-        await Run.WaitUntil(() => File.Exists(_run.QueueFile("notes.bad")) && File.Exists(_run.QueueFile("missing.bad")));
+        await Run.WaitUntil(() => File.Exists(_run.QueueFile("notes.bad")) && File.Exists(_run.QueueFile("missing.bad"))
+            && File.Exists(_run.QueueFile("partial.bad")));
         Assert.Empty(await _run.WaitForOutboxAsync("missing.xml", 0));
+        Assert.Empty(await _run.WaitForOutboxAsync("partial.xml", 0));
     }
 
     /// <summary>
