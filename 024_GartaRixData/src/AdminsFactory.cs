@@ -180,10 +180,10 @@ namespace GartaRix.Data
                 cmd.CommandType = CommandType.StoredProcedure;
 
                 SqlParameter sp = cmd.Parameters.Add("@StartDate", SqlDbType.DateTime);
-                sp.Value = start.ToUniversalTime().ToShortDateString();
+                sp.Value = start.ToUniversalTime();
 
                 sp = cmd.Parameters.Add("@EndDate", SqlDbType.DateTime);
-                sp.Value = end.ToUniversalTime().ToShortDateString();
+                sp.Value = end.ToUniversalTime();
 
                 if (account != null)
                 {
@@ -219,10 +219,10 @@ namespace GartaRix.Data
                 cmd.CommandType = CommandType.StoredProcedure;
 
                 SqlParameter sp = cmd.Parameters.Add("@StartDate", SqlDbType.DateTime);
-                sp.Value = start.ToUniversalTime().ToShortDateString();
+                sp.Value = start.ToUniversalTime();
 
                 sp = cmd.Parameters.Add("@EndDate", SqlDbType.DateTime);
-                sp.Value = end.ToUniversalTime().ToShortDateString();
+                sp.Value = end.ToUniversalTime();
 
                 SqlDataAdapter adapter = new SqlDataAdapter(cmd);
                 DataTable dataTable = new DataTable();
@@ -253,10 +253,10 @@ namespace GartaRix.Data
                 cmd.CommandType = CommandType.StoredProcedure;
 
                 SqlParameter sp = cmd.Parameters.Add("@StartDate", SqlDbType.DateTime);
-                sp.Value = start.ToUniversalTime().ToShortDateString();
+                sp.Value = start.ToUniversalTime();
 
                 sp = cmd.Parameters.Add("@EndDate", SqlDbType.DateTime);
-                sp.Value = end.ToUniversalTime().ToShortDateString();
+                sp.Value = end.ToUniversalTime();
 
                 if (account != null)
                 {
