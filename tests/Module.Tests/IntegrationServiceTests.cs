@@ -116,6 +116,20 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
     }
 
     [Fact]
+    public void BusyRedialSendsAnAttachmentDeletedWhenDoneAgainThenDeletesIt()
+    {
+        string tiff = Tiff("page.tif", "Busy");
+        StartService(FaxServiceProcess.ApiKey);
+        int accepted = _faxService.CountLines(l => l.Contains("to " + FaxServiceProcess.BusyNumber + " accepted"));
+        File.WriteAllText(Path.Combine(Send, "busy.xml"),
+            $"<FaxJob><Recipient>{FaxServiceProcess.BusyNumber}</Recipient><Attachment deleteWhenDone=\"1\">{tiff}</Attachment></FaxJob>");
+
+        Assert.True(Eventually(() => File.Exists(Path.Combine(Status, "busy.xml")), 90));
+        Assert.Equal(accepted + 2, _faxService.CountLines(l => l.Contains("to " + FaxServiceProcess.BusyNumber + " accepted")));
+        Assert.True(Eventually(() => !File.Exists(tiff)));
+    }
+
+    [Fact]
     public void ReceivedFaxIsWrittenWithDescriptorUnderItsCalledNumberAndMarkedReceived()
     {
         string tiff = Tiff("incoming.tif", "Incoming");
@@ -147,6 +161,13 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
         Assert.True(Configuration.Load());
         Assert.Equal("demo/admin", Configuration.Account.User);
         Assert.Equal("demo-password", Configuration.Account.Password);
+
+        // notifications are optional
+        XmlNode notifications = file.SelectSingleNode("/configuration/notifications");
+        notifications.ParentNode.RemoveChild(notifications);
+        file.Save(Configuration.ConfigurationFile);
+        Assert.True(Configuration.Load());
+        Assert.Equal(2, Configuration.Queues.Count);
     }
 
     [Fact]
@@ -172,6 +193,9 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
 
         Assert.True(Eventually(() => File.Exists(Path.Combine(Send, "unknown.bad")) && File.Exists(Path.Combine(Send, "missing.bad"))));
         Assert.True(Logged("file format unrecognized"));
+        // a job file named as one already renamed .bad is renamed too
+        File.WriteAllText(Path.Combine(Send, "unknown.txt"), "no job format has this");
+        Assert.True(Eventually(() => !File.Exists(Path.Combine(Send, "unknown.txt")) && Directory.GetFiles(Send, "unknown*.bad").Length == 2));
         Assert.Null(_faxService.WaitForLine(l => l.Contains("to 5550100401 accepted"), TimeSpan.FromSeconds(1)));
     }
 
