@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -14,9 +15,8 @@ namespace GartaRix.Caching
         public static async ValueTask<T> GetOrAddAsync<T>(this IDistributedObjectCache cache, string cacheKey, CacheEntryDuration duration, Func<ValueTask<T>> instanceFactory, Func<T, ValueTask> onAddedToCache = null)
         {
             var instance = await cache.GetAsync<T>(cacheKey);
-            // Fast path without the lock; a cached default value of a value type counts as present
-            // here.
-            if (!Equals(instance, null))
+            // Fast path without the lock; a default value counts as a miss.
+            if (!EqualityComparer<T>.Default.Equals(instance, default))
             {
                 return instance;
             }
@@ -26,7 +26,7 @@ namespace GartaRix.Caching
                 // Checked again under the lock because another caller may have stored the value
                 // while this one waited.
                 instance = await cache.GetAsync<T>(cacheKey);
-                if (!Equals(instance, null))
+                if (!EqualityComparer<T>.Default.Equals(instance, default))
                 {
                     return instance;
                 }
