@@ -33,7 +33,7 @@ namespace GartaRix.Security.Cryptography.Enrollment
 
             // The code is checked before separators are removed, so a dash inside it fails
             // validation.
-            code = code.ToUpper().Replace("-", "").Replace(" ", "");
+            code = code.ToUpperInvariant().Replace("-", "").Replace(" ", "");
             byte[] codeBytes = Encoding.UTF8.GetBytes(code);
 
             // First three chars are used to increase the iteration count above the
@@ -98,7 +98,7 @@ namespace GartaRix.Security.Cryptography.Enrollment
             int length = 0;
             foreach (char c in code)
             {
-                if (!char.IsLetterOrDigit(c) || c == 'O' || c == '-') break;
+                if (ALLOWED_CHARS.IndexOf(char.ToUpperInvariant(c)) < 0) break;
                 length++;
             }
 
