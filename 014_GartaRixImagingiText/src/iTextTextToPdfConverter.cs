@@ -37,6 +37,7 @@ namespace GartaRix.Imaging.iText
             if (options.Margins == null) options.Margins = new Margins(10, 10, 10, 10);
 
             var pdf = new PdfDocument(new PdfWriter(outputStream));
+            pdf.SetCloseWriter(false);
             var doc = new Document(pdf);
 
             if (options.TextAlignment.HasValue)
