@@ -2,6 +2,7 @@ using Xunit;
 using System.Net;
 using GartaRix.Client;
 using GartaRix.Client.PushNotifications;
+using GartaRix.Enrollment;
 
 namespace Client.Tests;
 
@@ -104,5 +105,15 @@ public class GartaRixClientTests
         Assert.Equal(0, client.GetUnreadFaxCount(0));
         Assert.Null(client.GetNextUnreadFax(true));
         client.StopPushListener();
+    }
+
+    [Fact]
+    public void EnrollmentCode_TypedWithSpacesOrLowerCase_GivesTheSameKeys()
+    {
+        var typed = new GartaRixEnrollment("abcde fghjk");
+        var printed = new GartaRixEnrollment("ABCDE-FGHJK");
+
+        Assert.Equal(printed.RequestId, typed.RequestId);
+        Assert.Equal(printed.Seed, typed.Seed);
     }
 }

@@ -32,6 +32,24 @@ public class CommonTests
         Assert.False(broadcaster.IsRunning);
     }
 
+    [Fact]
+    public void Udp_listener_outlives_a_failing_handler()
+    {
+        int port;
+        using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+        var received = new BlockingCollection<string>();
+        using var broadcaster = new UdpBroadcaster(IPAddress.Loopback, port) { ReceiveEvent = e => { received.Add(Encoding.UTF8.GetString(e.Data)); throw new InvalidOperationException("handler failed"); } };
+        broadcaster.StartListener();
+        string message = null;
+        for (var i = 0; i < 50 && message != "second"; i++) // the second datagram is sent once the first one's handler has thrown
+        {
+            broadcaster.Send(Encoding.UTF8.GetBytes(message is null ? "first" : "second"));
+            received.TryTake(out message, 100);
+        }
+        Assert.Equal("second", message);
+        Assert.True(broadcaster.IsRunning);
+    }
+
     [Theory]
     [InlineData("192.168.1.12", "192.168.1.0/24", true)]
     [InlineData("192.168.2.12", "192.168.1.0/24", false)]
@@ -83,6 +101,9 @@ public class CommonTests
         Assert.Equal(normalized, parser.Normalize(number));
         Assert.Equal(canonical, parser.GetCanonicalNumber(number));
     }
+
+    [Fact]
+    public void Phone_number_forced_to_E164() => Assert.Equal("+13105551212", new PhoneNumberParser(1).GetCanonicalNumber("(310) 555-1212", forceE164: true));
 
     [Theory]
     [InlineData("+8821312345", 88213)]

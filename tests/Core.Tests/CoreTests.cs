@@ -32,6 +32,17 @@ public class AddHandler : ICommandHandler<Add, int>
 {
     public Task<int> HandleAsync(Add command, CancellationToken cancellationToken = default) => Task.FromResult(command.A + command.B);
 }
+public record Note(List<string> Log) : ICommand;
+public record Stamp(List<string> Log) : ICommand;
+public abstract class LogHandler<TCommand> : ICommandHandler<TCommand> where TCommand : ICommand
+{
+    public abstract Task HandleAsync(TCommand command, CancellationToken cancellationToken = default);
+}
+public class NoteHandler : LogHandler<Note>, ICommandHandler<Stamp> // one handler, two commands
+{
+    public override Task HandleAsync(Note command, CancellationToken cancellationToken = default) { command.Log.Add("note"); return Task.CompletedTask; }
+    public Task HandleAsync(Stamp command, CancellationToken cancellationToken = default) { command.Log.Add("stamp"); return Task.CompletedTask; }
+}
 
 public class CoreTests
 {
@@ -57,6 +68,19 @@ public class CoreTests
         await Assert.ThrowsAsync<InvalidOperationException>(() => bus.DispatchAsync<ICommand>(ping));
         Assert.Equal(3, ping.Log.Count);
         Assert.Equal(5, await bus.DispatchAsync(new Add(2, 3)));
+    }
+
+    [Fact]
+    public async Task Discovered_handler_of_two_commands_and_its_abstract_base()
+    {
+        var services = new ServiceCollection().AddLogging();
+        services.AddCommands().AddServiceProviderCommandDispatcher().DiscoverHandlersFromAssembly(typeof(NoteHandler).Assembly);
+        using var sp = services.BuildServiceProvider();
+        var bus = sp.GetRequiredService<ICommandDispatcher>();
+        var log = new List<string>();
+        await bus.DispatchAsync(new Note(log));
+        await bus.DispatchAsync(new Stamp(log));
+        Assert.Equal(new[] { "note", "stamp" }, log);
     }
 
     [Fact]

@@ -118,6 +118,9 @@ public class CachingTests
             job.Pages = 99; // a copy: the cached value stays 2
         }
         Assert.Equal((1, 2), (calls, cache.Get<FaxJob>("job").Pages));
+        Assert.Equal(7, await cache.GetOrAddAsync("pages", 60000, () => new ValueTask<int>(7))); // a miss of a value type runs the factory
+        cache.Set("old", new FaxJob(), 0); // no time left: stored already expired
+        Assert.Null(cache.Get<FaxJob>("old"));
         cache.Remove("job");
         Assert.Null(cache.Get<FaxJob>("job"));
     }
@@ -139,5 +142,6 @@ public class CachingTests
         await cache.RemoveAsync("a");
         Assert.Null(await cache.GetAsync<FaxJob>("a"));
         Assert.Equal(new[] { "write a", "write b", "hit a", "miss b", "miss a" }, tracker.Events);
+        Assert.Equal(7, await cache.GetOrAddAsync("pages", 60000, () => new ValueTask<int>(7)));
     }
 }

@@ -71,6 +71,18 @@ public class ImagingTests
     }
 
     [Fact]
+    public async Task TheCallersOutputStreamStaysOpen()
+    {
+        using var output = new MemoryStream();
+
+        await Get<IImageToPdfConverter>().ConvertToPdfAsync(new MemoryStream(Samples.Jpeg()), output);
+
+        output.Position = 0;
+        using var doc = PdfDocument.Open(output);
+        Assert.Equal(1, doc.NumberOfPages);
+    }
+
+    [Fact]
     public void TextBecomesPdfWithTheOptionsGiven()
     {
         var pdf = Get<ITextToPdfConverter>().ConvertToPdf("Hello fax\nSecond line of the text file.", o =>
