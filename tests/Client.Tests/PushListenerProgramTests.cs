@@ -7,7 +7,7 @@ using GartaRix.Client;
 namespace Client.Tests;
 
 /// <summary>
-/// C1: 028's program run as its README says, against the fax-service stand-in on 127.0.0.1:443
+/// 028's program run as its README says, against the fax-service stand-in on 127.0.0.1:443
 /// with the shipped accounts, after stubs/ready-028.sh (hosts entry, trusted certificate).
 /// </summary>
 public class PushListenerProgramTests

@@ -1,4 +1,4 @@
-// L2 (001): Basic and Bearer schemes, the pager view component through its embedded view, host initialization.
+// 001: Basic and Bearer schemes, the pager view component through its embedded view, host initialization.
 using System.Net;
 using System.Net.Http.Headers;
 using System.Security.Principal;

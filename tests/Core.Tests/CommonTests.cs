@@ -1,5 +1,5 @@
-// L10 (023): UDP broadcaster on 127.0.0.1, IP utilities, text and hash utilities (FaxImaging needs
-// Windows' GDI+ and is not tested). L11 (025): phone number parsing and normalisation.
+// 023: UDP broadcaster on 127.0.0.1, IP utilities, text and hash utilities (FaxImaging needs
+// Windows' GDI+ and is not tested). 025: phone number parsing and normalisation.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;

@@ -1,4 +1,4 @@
-// L4 (004): command dispatch, system processes, AES, certificates, enrollment codes, conversions,
+// 004: command dispatch, system processes, AES, certificates, enrollment codes, conversions,
 // async helpers, line parser, query strings (paged lists: see the pager test).
 using System.Buffers;
 using System.Collections.Specialized;

@@ -1,4 +1,4 @@
-// L8 (018, 019, 021) through AddSerialization with the plug-ins; L3 (002) caches through their DI registration.
+// 018, 019, 021 through AddSerialization with the plug-ins; 002's caches through their DI registration.
 using System.Text;
 using System.Text.Json;
 using GartaRix.Caching;

@@ -15,8 +15,8 @@ using Renci.SshNet;
 namespace Service.Tests;
 
 /// <summary>
-/// The feeders of the Send queue through the running service: mail to fax (job S8), the LPD print
-/// server (S9) and SFTP polling (S10), each enabled in the settings and fed as its users do. The fax
+/// The feeders of the Send queue through the running service: mail to fax, the LPD print
+/// server and SFTP polling, each enabled in the settings and fed as its users do. The fax
 /// service is out of reach, so each fax stays in the Outbox to be looked at.
 /// </summary>
 public class FeederTests : IClassFixture<FeederTests.Run>
@@ -29,7 +29,7 @@ public class FeederTests : IClassFixture<FeederTests.Run>
     }
 
     [Fact]
-    public async Task S8_MailToFax_NeedsThePasswordAndAnAllowedDomain()
+    public async Task MailToFax_NeedsThePasswordAndAnAllowedDomain()
     {
         using var client = new SmtpClient { ServerCertificateValidationCallback = (_, _, _, _) => true };
         await client.ConnectAsync("127.0.0.1", _run.SmtpPort, SecureSocketOptions.StartTls);
@@ -50,7 +50,7 @@ public class FeederTests : IClassFixture<FeederTests.Run>
     }
 
     [Fact]
-    public async Task S9_LpdPrintToFax()
+    public async Task LpdPrintToFax()
     {
         // an lpr client (RFC 1179): receive job on the printer, control file, then data file
         var data = JobIntakeTests.Pdf("<tofaxnum:5550901> printed");
@@ -78,7 +78,7 @@ public class FeederTests : IClassFixture<FeederTests.Run>
     }
 
     [Fact]
-    public async Task S9_LpdServesAClientWhileAnotherIsIdle()
+    public async Task LpdServesAClientWhileAnotherIsIdle()
     {
         // a client that connected and has sent nothing yet does not hold up the next one
         using var idle = new TcpClient("127.0.0.1", _run.LpdPort);
@@ -91,7 +91,7 @@ public class FeederTests : IClassFixture<FeederTests.Run>
     }
 
     [Fact]
-    public async Task S10_SftpFileToFax()
+    public async Task SftpFileToFax()
     {
         using (var sftp = new SftpClient("127.0.0.1", _run.SftpPort, Environment.UserName, new PrivateKeyFile(_run.ClientKey)))
         {

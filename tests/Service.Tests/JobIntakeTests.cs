@@ -6,7 +6,7 @@ using Microsoft.Data.Sqlite;
 namespace Service.Tests;
 
 /// <summary>
-/// Job intake (job S7) through the running service: job files of each processor family dropped
+/// Job intake through the running service: job files of each processor family dropped
 /// into the Send queue become Outbox rows. The fax service is out of reach (ServiceUrl on a closed
 /// port), so the rows stay in the Outbox to be looked at.
 /// </summary>
@@ -20,7 +20,7 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
     }
 
     [Fact]
-    public async Task S7_XmlJob_CoverPageTiffAndText_OneDocumentForTwoRecipients()
+    public async Task XmlJob_CoverPageTiffAndText_OneDocumentForTwoRecipients()
     {
         var cover = _run.Document("cover.pdf", Pdf("FAX COVER", "sendername", "pages"));
         var tiff = _run.Document("scan.tif", MakeTiff(2));
@@ -45,7 +45,7 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
     }
 
     [Fact]
-    public async Task S7_JsonJob()
+    public async Task JsonJob()
     {
         var pdf = _run.Document("letter.pdf", Pdf("letter"));
         _run.Drop("job.json", $$"""
@@ -58,7 +58,7 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
     }
 
     [Fact]
-    public async Task S7_CtlJob_TakesTheAttachmentBesideIt()
+    public async Task CtlJob_TakesTheAttachmentBesideIt()
     {
         // the attachment arrives first and is no job file of its own
         File.WriteAllBytes(_run.QueueFile("order9.tif"), MakeTiff(1));
@@ -70,7 +70,7 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
     }
 
     [Fact]
-    public async Task S7_CtlJob_FileNameWithColon()
+    public async Task CtlJob_FileNameWithColon()
     {
         var tiff = _run.Document("scan 10:30.tif", MakeTiff(1));
         _run.Drop("order10.ctl", $"recipientAddress: 5550302\nfilename: {tiff}\n");
@@ -80,7 +80,7 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
     }
 
     [Fact]
-    public async Task S7_EmlJob_TextAttachmentNotBase64_AndTheNextAttachment()
+    public async Task EmlJob_TextAttachmentNotBase64_AndTheNextAttachment()
     {
         var pdf = Convert.ToBase64String(Pdf("mailed"));
         _run.Drop("mail.eml", $"From: Ann <ann@example.test>\r\nTo: 5550701@fax.localhost\r\nMessage-ID: <eml-7@example.test>\r\n"
@@ -94,7 +94,7 @@ public class JobIntakeTests : IClassFixture<JobIntakeTests.Run>
     }
 
     [Fact]
-    public async Task S7_FilesNoProcessorAcceptsOrThatFail_AreSetAside()
+    public async Task FilesNoProcessorAcceptsOrThatFail_AreSetAside()
     {
         _run.Drop("notes.txt", "not a job");
         _run.Drop("missing.xml", "<FaxJob><Recipients><Recipient><DialNumber>5550601</DialNumber></Recipient></Recipients>"

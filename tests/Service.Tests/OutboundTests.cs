@@ -11,8 +11,8 @@ using static Service.Tests.ServicePagesTests;
 namespace Service.Tests;
 
 /// <summary>
-/// The Outbound settings page (job S3) and the IPP printer's refusal of a document it can't count
-/// (S5) on a fresh install.
+/// The Outbound settings page and the IPP printer's refusal of a document it can't count
+/// on a fresh install.
 /// </summary>
 public class OutboundPagesTests : IClassFixture<ServiceHost>
 {
@@ -24,7 +24,7 @@ public class OutboundPagesTests : IClassFixture<ServiceHost>
     }
 
     [Fact]
-    public async Task S3_Outbound_SavesNotification_OnFreshInstall()
+    public async Task Outbound_SavesNotification_OnFreshInstall()
     {
         using var client = _host.CreateClient();
         await ServiceHost.SignInAsync(client, "admin", "password");
@@ -44,7 +44,7 @@ public class OutboundPagesTests : IClassFixture<ServiceHost>
     }
 
     [Fact]
-    public async Task S5_IppPrintJob_RefusesTextDocument()
+    public async Task IppPrintJob_RefusesTextDocument()
     {
         using var client = _host.CreateClient();
 
@@ -54,7 +54,7 @@ public class OutboundPagesTests : IClassFixture<ServiceHost>
 }
 
 /// <summary>
-/// The outbound scheduler (job S6): IPP jobs sent through the fax-service stand-in, which answers
+/// The outbound scheduler: IPP jobs sent through the fax-service stand-in, which answers
 /// one number as busy.
 /// </summary>
 public class OutboundSchedulerTests : IClassFixture<OutboundSchedulerTests.Run>
@@ -69,7 +69,7 @@ public class OutboundSchedulerTests : IClassFixture<OutboundSchedulerTests.Run>
     }
 
     [Fact]
-    public async Task S6_IppJob_IsSent_ThenSentItemAndWebhook()
+    public async Task IppJob_IsSent_ThenSentItemAndWebhook()
     {
         using var client = _run.Service.CreateClient();
         var jobId = Integer(await IppAsync(client, 0x0002, 1, ("phone", "tel:5550199"), OnePagePdf), "job-id");
@@ -81,7 +81,7 @@ public class OutboundSchedulerTests : IClassFixture<OutboundSchedulerTests.Run>
     }
 
     [Fact]
-    public async Task S6_BusyNumber_IsRedialled_ThenSentItemBusy()
+    public async Task BusyNumber_IsRedialled_ThenSentItemBusy()
     {
         using var client = _run.Service.CreateClient();
         var jobId = Integer(await IppAsync(client, 0x0002, 1, ("phone", "tel:" + BusyNumber), OnePagePdf), "job-id");

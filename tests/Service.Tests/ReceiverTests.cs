@@ -16,7 +16,7 @@ using SmtpServer.Storage;
 namespace Service.Tests;
 
 /// <summary>
-/// Inbound faxes (job S11) through the running service: the fax-service stand-in on 127.0.0.1 (the
+/// Inbound faxes through the running service: the fax-service stand-in on 127.0.0.1 (the
 /// service trusts its certificate), a local SMTP sink and LPD printers; routes made on the Routes
 /// page; faxes dropped into the stand-in's inbox, in a subfolder named after the called number.
 /// </summary>
@@ -30,7 +30,7 @@ public class ReceiverTests : IClassFixture<ReceiverTests.Run>
     }
 
     [Fact]
-    public async Task S11_ReceivedFaxes_StoredRoutedDeliveredAndMarkedReceived()
+    public async Task ReceivedFaxes_StoredRoutedDeliveredAndMarkedReceived()
     {
         using var printer = new LpdListener(_run.PrinterPort);
         _run.Drop("+1 (555) 010-1001");
@@ -78,7 +78,7 @@ public class ReceiverTests : IClassFixture<ReceiverTests.Run>
     }
 
     [Fact]
-    public async Task S11_DisabledRouteFallsBackToQueue_UndeliveredFaxStaysUnreadUntilDelivered()
+    public async Task DisabledRouteFallsBackToQueue_UndeliveredFaxStaysUnreadUntilDelivered()
     {
         _run.Drop("5551004");
         var disabledFax = await _run.WaitForInboxAsync("5551004");

@@ -8,7 +8,7 @@ using System.Text.Json.Nodes;
 namespace Service.Tests;
 
 /// <summary>
-/// The web pages (jobs S1-S4) and the IPP fax-out printer (S5) of the integration service, through
+/// The web pages and the IPP fax-out printer of the integration service, through
 /// the running service.
 /// </summary>
 public class ServicePagesTests : IClassFixture<ServiceHost>
@@ -25,7 +25,7 @@ public class ServicePagesTests : IClassFixture<ServiceHost>
     }
 
     [Fact]
-    public async Task S1_SignIn_RefusesWrongPassword_ThenShowsDashboard()
+    public async Task SignIn_RefusesWrongPassword_ThenShowsDashboard()
     {
         using var client = _host.CreateClient();
 
@@ -49,7 +49,7 @@ public class ServicePagesTests : IClassFixture<ServiceHost>
     }
 
     [Fact]
-    public async Task S2_Routes_AddEditDelete()
+    public async Task Routes_AddEditDelete()
     {
         using var client = _host.CreateClient();
         await ServiceHost.SignInAsync(client, User, Password);
@@ -73,7 +73,7 @@ public class ServicePagesTests : IClassFixture<ServiceHost>
     }
 
     [Fact]
-    public async Task S3_SettingsSave_StoresSecretsProtected_AndProfilePasswordChanges()
+    public async Task SettingsSave_StoresSecretsProtected_AndProfilePasswordChanges()
     {
         using var client = _host.CreateClient();
         await ServiceHost.SignInAsync(client, User, Password);
@@ -107,7 +107,7 @@ public class ServicePagesTests : IClassFixture<ServiceHost>
     [InlineData("/Help/Index", "Help")]
     [InlineData("/Help/About", "Runtime Version")]
     [InlineData("/Help/ChangeLog", "Change log")]
-    public async Task S4_HelpPages(string page, string text)
+    public async Task HelpPages(string page, string text)
     {
         using var client = _host.CreateClient();
         await ServiceHost.SignInAsync(client, User, Password);
@@ -118,7 +118,7 @@ public class ServicePagesTests : IClassFixture<ServiceHost>
     }
 
     [Fact]
-    public async Task S5_IppPrintJob_IsQueued_ThenCancelled()
+    public async Task IppPrintJob_IsQueued_ThenCancelled()
     {
         using var client = _host.CreateClient();
 
