@@ -243,7 +243,7 @@ namespace GartaRix.Data.SqlGeneration
                     // type of any other spelling does not.
                     if (dataTypeStr == "INT" || dataTypeStr == "INT UNSIGNED")
                     {
-                        if (!col.isKeyAutoIncrement || isMultiKeyTable)
+                        if (!col.isKeyAutoIncrement)
                         {
                             columnStringParts.Add("PRIMARY KEY");
                         }

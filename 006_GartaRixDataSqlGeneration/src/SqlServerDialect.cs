@@ -341,20 +341,13 @@ namespace GartaRix.Data.SqlGeneration
                     // autoincrement. Other key types get a plain PRIMARY KEY.
                     if (type == "int" || type == "tinyint" || type == "smallint" || type == "bigint")
                     {
-                        if (!multipleKeys)
+                        if (col.Item3 && !col.Item4)
                         {
-                            if (col.Item3 && !col.Item4)
-                            {
-                                columnData.Add("PRIMARY KEY");
-                            }
-                            else
-                            {
-                                columnData.Add("PRIMARY KEY IDENTITY");
-                            }
+                            columnData.Add("PRIMARY KEY");
                         }
                         else
                         {
-                            columnData.Add("PRIMARY KEY");
+                            columnData.Add("PRIMARY KEY IDENTITY");
                         }
                     }
                     else

@@ -266,7 +266,7 @@ namespace GartaRix.Data.SqlGeneration
                     // returns.
                     if (columnDataType == "INTEGER")
                     {
-                        if (!column.IsKeyAutoincrement || multiKey)
+                        if (!column.IsKeyAutoincrement)
                         {
                             columnDetails.Add("PRIMARY KEY");
                         }

@@ -152,7 +152,7 @@ namespace GartaRix.Data.SqlGeneration
                     if (IsKey(property) && !hasMultipleKeys)
                     {
                         // Auto increment is only definable on ROWID which is INTEGER and there can be only one rowid
-                        if ((dataType == "INTEGER" && !hasMultipleKeys))
+                        if (dataType == "INTEGER")
                         {
                             // A single INTEGER key still becomes the rowid alias, but without
                             // AUTOINCREMENT the caller's assigned value is kept and a missing one

@@ -201,7 +201,7 @@ namespace GartaRix.Data.SqlGeneration
                     // IDENTITY is added only for a single-column integer key that is not marked as
                     // assigned. Non-integer keys get a plain PRIMARY KEY; composite keys get one
                     // table-level PRIMARY KEY below.
-                    if ((toNativeType == "int" || toNativeType == "tinyint" || toNativeType == "smallint" || toNativeType == "bigint") && !keyHasMultipleColumns)
+                    if (toNativeType == "int" || toNativeType == "tinyint" || toNativeType == "smallint" || toNativeType == "bigint")
                     {
                         if (ClassDescriptor.IsKeyAssigned(column.Key))
                             columnDefinition.Add("PRIMARY KEY");
