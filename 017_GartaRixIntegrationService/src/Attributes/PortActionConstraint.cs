@@ -15,8 +15,8 @@ namespace GartaRix.Integration.Service.Attributes
     public class PortActionConstraint : ActionMethodSelectorAttribute
     {
         /// <summary>
-        /// This starts as the constructor's port. It is replaced by the configured IPP port once
-        /// settings are read.
+        /// The constructor's port. Requests are matched against the configured IPP port
+        /// (_configuredPort), which all instances share.
         /// </summary>
         private int _port;
         /// <summary>
@@ -56,7 +56,6 @@ namespace GartaRix.Integration.Service.Attributes
                         if(cfg != null)
                         {
                             _enabled = cfg.Enabled;
-                            _port = cfg.Port;
                             _configuredPort = cfg.Port;
                         }
                     }

@@ -427,8 +427,8 @@ namespace GartaRix.IM
                 {
                     errorFile = Path.ChangeExtension(JobFile, "." + DateTime.Now.Ticks + ".bad");
                 }
-                // File.Move throws if the .bad file already exists; this call sits outside the
-                // try.
+                // File.Move throws if the .bad file already exists, so an existing one gets a
+                // unique name above; this call sits outside the try.
                 File.Move(JobFile, errorFile);
                 _log.Error("job file renamed to: " + errorFile);
             }
