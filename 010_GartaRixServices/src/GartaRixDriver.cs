@@ -600,7 +600,9 @@ namespace GartaRix.Services
                 _faxEvents[channel].Tag = faxJob.Tag;
                 _faxEvents[channel].JobId = null;
                 _faxEvents[channel].CompletedOn = null;
-                _faxEvents[channel].DoneEvent = null;
+                // A waiting send has its event before the channel is waiting, so a job the
+                // monitor finds finished at once still wakes it.
+                _faxEvents[channel].DoneEvent = wait ? new ManualResetEvent(false) : null;
                 _faxEvents[channel].ConnectTime = 0;
                 _faxEvents[channel].ConnectSpeed = 0;
                 _faxEvents[channel].PagesDelivered = 0;
@@ -639,7 +641,6 @@ namespace GartaRix.Services
                 // monitor fax status?
                 if (wait)
                 {
-                    _faxEvents[channel].DoneEvent = new ManualResetEvent(false);
                     _faxEvents[channel].DoneEvent.WaitOne();
 
                     faxJob.FaxResult = _faxEvents[channel].FaxResult;
@@ -653,6 +654,8 @@ namespace GartaRix.Services
                     }
 
                     ReportFaxSendEvent(channel);
+                    // the report idles the channel, which resets its result to Success
+                    return faxJob.FaxResult;
                 }
             }
             catch (Exception ex)
@@ -792,6 +795,7 @@ namespace GartaRix.Services
                                 }
                                 catch (Exception ex) {
                                     _log.Error("error creating receive file: " + ex.Message);
+                                    _faxEvents[channel].State = ChannelState.ChannelIdle;
                                     continue;
                                 }
 

@@ -94,6 +94,10 @@ namespace Connector.Tests
                 Assert.Equal(2, sent.PagesDelivered);
                 Assert.Equal(tag, sent.Tag);
                 Assert.Equal(0, _started.Server.ActiveChannels);
+
+                // a send that waits for its end is told how the call ended
+                job = new FaxJob { DialNumber = FaxServiceProcess.BusyNumber, SendFile = file, LocalId = "connector test" };
+                Assert.Equal((FaxResult)GartaRix.Client.FaxResult.LineBusy, _started.Server.SendFax(ref job, true));
             }
             finally
             {
