@@ -171,7 +171,7 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
     }
 
     [Fact]
-    public void WrongAccountKeyIsLoggedAndNothingIsSent()
+    public void WrongAccountKeyOrTransportIsLoggedAndNothingIsSent()
     {
         string tiff = Tiff("page.tif", "Not sent");
         StartService("not-a-key");
@@ -180,6 +180,12 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
 
         Assert.True(Logged("gartarix account configuration invalid"));
         Assert.Null(_faxService.WaitForLine(l => l.Contains("to 5550100301 accepted"), TimeSpan.FromSeconds(4)));
+        Assert.True(File.Exists(Path.Combine(Send, "job.xml")));
+
+        // a transport other than gartarix starts the service without its scheduler
+        StopService();
+        StartService(FaxServiceProcess.ApiKey, "welsarix");
+        Assert.True(Logged("transport is invalid"));
         Assert.True(File.Exists(Path.Combine(Send, "job.xml")));
     }
 
@@ -211,11 +217,11 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
     /// local.config with a send queue (status files named after the job file) and a receive queue
     /// under a folder per called number.
     /// </summary>
-    private void WriteConfiguration()
+    private void WriteConfiguration(string transport = "gartarix")
     {
         File.WriteAllText(Configuration.ConfigurationFile, $@"<?xml version=""1.0"" encoding=""utf-8""?>
 <configuration>
-  <account><transport>gartarix</transport><service>{_faxService.ServiceUrl}</service><user></user><password></password></account>
+  <account><transport>{transport}</transport><service>{_faxService.ServiceUrl}</service><user></user><password></password></account>
   <defaults><localid>Module Tests</localid></defaults>
   <scheduler><busyretry>1</busyretry><busyinterval>1</busyinterval><callconcurrence>1</callconcurrence></scheduler>
   <notifications>
@@ -228,9 +234,9 @@ public sealed class IntegrationServiceTests : IClassFixture<FaxServiceProcess>, 
 </configuration>");
     }
 
-    private void StartService(string apiKey)
+    private void StartService(string apiKey, string transport = "gartarix")
     {
-        WriteConfiguration();
+        WriteConfiguration(transport);
         Configuration.SetAccount("", apiKey);
         _service = new IntegrationService();
         _service.OnStartConsole(new string[0]);

@@ -59,11 +59,10 @@ namespace GartaRix.IM
 
 			switch (transport)
 			{
-				case "welsarix":
-					break;
 				case "gartarix":
 					_transport = new GartaRixTransport();
 					break;
+				case "welsarix":
 				default:
 					_log.Info("transport is invalid");
 					return false;
