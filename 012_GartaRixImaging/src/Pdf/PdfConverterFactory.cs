@@ -136,9 +136,8 @@ namespace GartaRix.Imaging.Pdf
             // PDF is tested first so a PDF input is always passed through unchanged.
             if (FileTypeDetector.IsPdf(data)) return _noopConverter;
             if (FileTypeDetector.IsJpeg(data) || FileTypeDetector.IsPng(data) || FileTypeDetector.IsBmp(data) || FileTypeDetector.IsGif(data)) return _imageConverter;
-            // When convertTiff is false, TIFF data matches no check and ends in the exception
-            // below instead of passing through.
-            if (convertTiff && FileTypeDetector.IsTiff(data)) return _imageConverter;
+            // With convertTiff false a TIFF passes through unchanged, as in the file-type selector.
+            if (FileTypeDetector.IsTiff(data)) return convertTiff ? _imageConverter : _noopConverter;
             // Plain text has no signature check here, so text input always ends in the exception
             // below.
             if (FileTypeDetector.IsDoc(data) || FileTypeDetector.IsDocx(data)) return _wordConverter;
