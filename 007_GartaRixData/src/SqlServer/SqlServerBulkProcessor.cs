@@ -1,4 +1,5 @@
 using GartaRix.Data.Mapping;
+using StackExchange.Profiling.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -34,9 +35,11 @@ namespace GartaRix.Data.SqlServer
 
         private static async Task PerformBulkCopyAsync(IEnumerable<T> entities, IDbConnection cn, IDbTransaction? transaction = null, CancellationToken cancellationToken = default)
         {
-            // Both casts throw when the connection or transaction is not the SqlClient type, so a
-            // ProfiledDbConnection from a profiling data source fails here. FireTriggers makes the
-            // destination table's insert triggers run.
+            // A profiling data source wraps the connection and transaction; the bulk copy takes
+            // the SqlClient ones inside. FireTriggers makes the destination table's insert
+            // triggers run.
+            if (cn is ProfiledDbConnection profiledConnection) cn = profiledConnection.WrappedConnection;
+            if (transaction is ProfiledDbTransaction profiledTransaction) transaction = profiledTransaction.WrappedTransaction;
             using var bulkCopy = new SqlBulkCopy((SqlConnection)cn, SqlBulkCopyOptions.FireTriggers, (SqlTransaction?)transaction);
             var hasMultipleKeys = ClassDescriptor.HasMultipleKeys<T>();
             bulkCopy.DestinationTableName = ClassDescriptor.GetTableName<T>();
