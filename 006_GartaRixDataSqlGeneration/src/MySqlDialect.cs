@@ -329,7 +329,7 @@ namespace GartaRix.Data.SqlGeneration
             else if (dataType == typeof(double))
                 dataTypeStr = ("DOUBLE");
             else if (dataType == typeof(decimal))
-                dataTypeStr = ("DECIMAL");
+                dataTypeStr = ("DECIMAL(38, 18)");
             else if (dataType == typeof(DateTime) || dataType == typeof(DateTimeOffset))
                 dataTypeStr = ("DATETIME");
             else if (dataType == typeof(TimeSpan))

@@ -526,8 +526,7 @@ namespace GartaRix.Data.SqlGeneration
             }
             else if (colType == typeof(decimal))
             {
-                // decimal maps to money, which is not the same as numeric.
-                type = "money";
+                type = "numeric";
             }
             else if (colType == typeof(DateTime))
             {

@@ -437,7 +437,7 @@ namespace GartaRix.Data.SqlGeneration
                 return "float";
 
             if (propertyType == typeof(decimal))
-                return "decimal";
+                return "decimal(38, 18)";
 
             if (propertyType == typeof(TimeSpan))
                 return "time";

@@ -82,6 +82,19 @@ public class DialectTests
         Assert.Contains(filter, dialect.GetTableColumnsStatement("Notes"));
     }
 
+    /// <summary>
+    /// A decimal column keeps the fraction of the values stored in it.
+    /// </summary>
+    [Fact]
+    public void Decimal_column_has_a_scale()
+    {
+        var columns = new[] { ("Cost", typeof(decimal), false, false, (string)null, (int?)null, (bool?)null) };
+        var foreignKeys = System.Array.Empty<(string, string, string)>();
+        Assert.Contains("[Cost] decimal(38, 18)", SqlServerDialect.Instance.GetCreateTableStatement("Charges", columns, foreignKeys));
+        Assert.Contains("Cost DECIMAL(38, 18)", MySqlDialect.Default.GetCreateTableStatement("Charges", columns, foreignKeys));
+        Assert.Contains("Cost numeric", PostgreSqlDialect.Default.GetCreateTableStatement("Charges", columns, foreignKeys));
+    }
+
     [Fact]
     public void SqlServer_pages_by_parameters_in_legacy_mode_and_names_foreign_keys_per_table()
     {

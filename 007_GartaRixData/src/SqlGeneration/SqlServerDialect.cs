@@ -280,7 +280,7 @@ namespace GartaRix.Data.SqlGeneration
             if (type == typeof(double))
                 return "float";
             if (type == typeof(decimal))
-                return "decimal";
+                return "decimal(38, 18)";
             if (type == typeof(TimeSpan))
                 return "time";
             if (type == typeof(DateTime))
