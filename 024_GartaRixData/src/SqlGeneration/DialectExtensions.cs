@@ -86,8 +86,8 @@ namespace GartaRix.Data.SqlGeneration
 				})
 				.Select(c => (
 					referencedTable: c.map.OtherTable,
-					referencedKeyName: c.map.ThisKey,
-					foreignKeyName: c.map.OtherKey
+					foreignKeyName: c.map.ThisKey,
+					referencedKeyName: c.map.OtherKey
 				));
 			
 			return dialect.GetCreateTableStatement(ClassDescriptor.GetTableName<T>(), columns, foreignKeys);
